@@ -1,0 +1,7 @@
+namespace JalleLia
+{
+    public class CTPConstants
+    {
+        public const string CashOrCheckCode = "CHC";
+    }
+}

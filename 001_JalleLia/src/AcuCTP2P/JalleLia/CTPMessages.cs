@@ -1,0 +1,93 @@
+using PX.Common;
+
+namespace JalleLia
+{
+    [PXLocalizable]
+    public class CTPMessages
+    {
+        public const string SalesOrder_0_synchronized = "SalesOrder {0} synchronized";
+        public const string UnExpectedStatusCode_Method_0_Code_1 = "Unexpected Status Code Method:{0} Code:{1}";
+        public const string GetCTPSoCodeExpectsAGuidWhereNoneWasProvided = "GetCTPSoCode Expects a Guid where none was provided";
+        public const string UpdateDatabaseEventSettingAllExistingCustomersToUseDefaultSOBehaviorIfNeverInitialized = "Updating database: setting all existing customers to use default SO behavior if never initialized";
+        public const string CheckingSyncForInvoice_0 = "Checking Sync For Invoice {0}";
+        public const string TheARAdjustRecordFailedToInsertIntoTheAdjustmentsView = "The ARAdjust record failed to insert into the adjustments view";
+        public const string TheARInvoiceRecordFailedToInsertIntoTheARInvoiceView = "The ARInvoice record failed to insert into the ARInvoice view";
+        public const string TheARInvoiceRecordFailedToInsertIntoTheARTranView = "The ARInvoice record failed to insert into the ARTran view";
+        public const string ErrorGettingCTPKey = "Error Getting CTPKey";
+        public const string DocType_0_IsNotSupportedWithClickToPay = "DocType {0} is not supported with ClickToPay";
+        public const string UpdateDatabaseEventSettingAllExistingCustomersToUseDefaultCTPOptInOutIfNeverInitialized = "UpdateDatabase Event: Setting All Existing Customers to use Default CTPOptInOut if never initialized";
+        public const string GettingClickToPayPaymentGorKey_0_ = "Getting ClickToPay payment for Key:{0}";
+        public const string AnExceptionOccuredWhenAttemptingToProcessPaymentToDB__Transaction_0__Message_1_ = "An Exception Occured when attempting to process Payment to DB.\n\rTransaction:{0}\n\rMessage:{1}";
+        public const string TheEndpointNeedsToBeInitializedBeforeClientAPICanBeSetUp = "The Endpoint needs to be initialized before ClientAPI can be set up";
+        public const string PaymentWrittenToSystem_0_ProceedingToMarkClickToPayAsPaid = "Payment Written to system {0}\n\rProceeding to mark ClickToPay as Paid";
+        public const string _0_WasGeneratedAndSaved = "{0} was generated and Saved";
+        public const string ReversingClickToPayForId_0_ReturnedStatus_1_Message_2 = "Reversing ClickToPay for id {0} \r\nreturned status{1} \r\nmessage:{2}";
+        public const string Processing_0_ = "Processing {0}";
+        public const string ReversePaymentForId_0_FailedStatus_1_Message_2 = "Reverse Payment for id {0} failed. Status:{1} message:{2}";
+        public const string CTPKeyNotReceived = "Ctp was unable to get a CtpKey as the graph.Document.Current object is returning null.This usually resolves itself if you release or re-saves the invoice. Message:";
+        public const string FinishedAR_InvoiceEntry_ExtenstionReleaseOverrideNowExecutingStock_baseMethod = "Finished AR_InvoiceEntry_Extenstion Release Override now executing stock baseMethod";
+        public const string SyncClickToPayError = "The cTPSyncClickToPayInvoice function failed and returned error";
+        public const string SyncClickToPayResponseError = "The cTPSyncClickToPayInvoice function failed and returned null response.";
+        public const string SettingRequired = "This setting is required";
+        public const string InvalidValue = "The value of this setting is not allowed or recognized.";
+        public const string ConnectionError = "The connection to the C2P server was unsuccessful.";
+        public const string ConnectionSuccess = "Successfully Connected to ClickToPay Server";
+        public const string C2PConnectionException = "Could not connect with the ClickToPay server.  Please ensure your ClickToPay settings are correct, or try the operation again later.";
+        public static string Error_0 = "Error {0}";
+        public const string OpenPaymentsFound = "This invoice has open payments ";
+        public const string FailedToSendInvoiceToClickToPay = "The Process to send the invoice detail to the ClickToPay server failed. Please contact your Administrator";
+        public const string AdjustAmountCannotBeNull = "Adjust Amount Cannot Be Null";
+        public const string ValueShouldNeverBeNull = "Variable {0} Should Never Be Null";
+        public const string TheClickToPayKeyMatchedPreviousKey = "The ClickToPay Key matched previous key";
+        public const string BalanceAdjustmentSentToClickToPay = "Balance Adjustment Sent to Click to Pay for invoice:{0}\r\nClickToPay key:{1}\r\nOutstandingAmount:{2}";
+        public const string NavigateToClickToPay = "Navigate to ClickToPay";
+        public const string ThisDocTypeIsNotHandledInTheCTPARDocumentReleaseExtenstion = "The DocType:{0} is not handled in the CTP ARDocument Release extenstion.";
+        public const string ExceptionOccurredWithinClickToPayReleaseFunctions = "Exception Occurred within ClickToPayReleaseFunctions {0}";
+        public const string UnableToParseTheReferenceNumberIntoAClickToPayLong = "Unable to parse the Reference number into a ClickToPay long. Value:{0}";
+        public const string ReversingClickToPayCapture = "Reversing ClickToPay capture";
+        public const string Payment_0_FinishedIn_1_Seconds = "Payment {0} finished in {1} Seconds";
+        public const string Processing_Surcharge_Invoice_For_0 = "Processing Surcharge Invoice for {0}";
+        public const string SurchargeInvoiceForTransactionID_0_WithDocumentNumber_1_FinishedIn_2_Seconds = "Surcharge Invoice for Transaction ID {0} with document number {1} finished in {2} Seconds";
+        public const string SurchargeInvoiceForDocument_0_IsAlreadyCreatedWithInvoiceNumber_1 = "Surcharge Invoice for document {0} is already created with Invoice Number {1}";
+        public const string SurchargeAmountForDocument_0_IsLessThanOrEqualToZero = "Surcharge amount for document {0} is less than or equal to zero";
+        public const string SurchargeItemNotConfigured = "Surcharge Item is not configured on ClickToPay Setup";
+        public const string TheClickToPayProcessorWasUnableToCreateAPayment = "The ClickToPay Processor was unable to create a payment because the CashAccount is empty. Please verify that the {0} banking payment method has an acount configured to be the AR Default";
+        public const string CashAccountNotFoundForCurrentCurrency = "CashAccount with currency: {0} have not configured for current Payment Method: {1}";
+        public const string StartingTestConnection = "Starting Test Connection";
+        public const string FinishingTestConnection = "Finishing Test Connection";
+        public const string CheckingForAllNewPaymentsFromCtpServerOnClickToPayServer = "Checking for all new paymentsFromCtpServer on ClickToPay server";
+        public const string TheBankingPaymentMethodCannotBeOtherThanCashCheckWhenUsingClickToPay = "The Banking Payment Method Cannot Be Other Than Cash Check When Using ClickToPay";
+        public const string UnableToDetermineIfCompanyClickToPayIsActive = "Unable To Determine If Company ClickToPay Is Active";
+        public const string TheIsActiveMechanismExpectsAValueToBeSet = "The Is Active Mechinism Expects A Valu To Be Set";
+        public const string ExceptionOccurredWithinInitializeMethod = "Exception Occurred Within Initilize Method";
+        public const string CallToCtpServerFailedToGetAKey = "The call to the ClickToPay server failed to get a new ClickToPay key";
+        public const string AnErrorOccuredTryingToSendTheInvoiceToTheClickToPayServer = "An Error Occured Trying To Send The Invoice {0} To The ClickToPay Server ";
+        public const string TheDocumentNeedsToBeReleasedBeforeItCanBeSynced = "The Document Needs To Be Released Before It Can Be Synced";
+        public const string CTPInvoiceSyncFilter_CacheName = "ClickToPay Invoice Sync Filter";
+        public const string CTPSalesOrderSyncFilter_CacheName = "ClickToPay SalesOrder Sync Filter";
+        public const string FindSync = "(Obsolete)Find Sync Issues";
+        public const string Sync = "Sync";
+        public const string InvoiceWasNotMarkedForReSyncPleaseUseTheFindSyncIssuesFirst = "Invoice {0} Was Not Marked For Resync Please Use The Find Sync Issues First";
+        public const string TheExpectedSoGuidIsMissingFromTheDacExtension = "The expected soGuid is missing from the DAC extension";
+        public const string UriIsNotWellFormed = "Uri is not well-formed";
+        public const string ResultOnTheUpdateDidNotMatchTheValueStoredOnTheSalesOrder = "Result on the Update did not match the value stored on the Sales Order";
+        public const string OrdersWithAuthorizations = "Orders With Authorizations";
+        public const string BackOrdersToResend = "Back Orders To Resend";
+        public const string CTPOrderAuthorizationFilter_CacheName = "ClickToPay Order Authorization Filter";
+        public const string VoidFailed = "Void Failed: {0}";
+        public const string Void = "Void";
+        public const string SalesOrdersWithActiveAuthorizationsCannotBeDeleted = "Sales Orders With Active Authorizations Cannot Be Deleted. You must first Void the Authorization before you can delete a SO";
+        public const string SalesOrdersWithUnDownloadedAuthorizationsCannotBeDeleted = "Sales Orders With Undownloaded Authorizations Cannot Be Deleted. You must first download then void the Authorization before you can delete a SO";
+        public const string PaymentAmountDoesNotMatchSumOfInvoices = "The Payment Amount {0} Does Not Match Sum Of Invoices {1}";
+        public const string CannotSyncWhilePaymentsAreAppliedToTheOrder = "Cannot Sync While Payments Are Applied To The Order";
+        public const string ClickToPayWasUnableToFindAValidSetupRecord = "ClickToPay was unable to find a valid setup record";
+        public const string SalesOrder = "SalesOrder";
+        public const string Invoice = "Invoice";
+        public const string NoTransactionDataWasFoundFromTheSoDataRetrievedFromAcumatica = "No transaction Data was found from the SO data retrieved from acumatica";
+        public const string SalesOrderCouldNotBeUploadedBecauseTheCustomerIsNotOptedIntoClickToPay = "Sales Order could not be uploaded because the customer is not opted into ClickToPay";
+        public const string SalesOrderSkippedFlagNoSyncIssue = "Sales Order {0} skipped as it is not flagged as having a sync issue";
+        public const string InvoiceSkippedFlagNoSyncIssue = "Invoice {0} skipped as it is not flagged as having a sync issue";
+        public const string CurrencyIsChanged = "Currency is updated, please execute Recalculate Prices action";
+        public const string CustomerNotFoundInCTP = "Customer is not found in ClickToPay. Please synchronize CTP customer details using Customers screen";
+    }
+}

@@ -1,0 +1,15 @@
+using Zaldetia.ClickToPay.Api.Client.ViewModels;
+using Zaldetia.ClickToPay.Api.Client.Constants;
+
+namespace JalleLia
+{
+    public class PaymentInvoiceViewModelV2 : PaymentInvoiceViewModel
+    {
+        public string DocumentType { get; set; }
+
+        public PaymentInvoiceViewModelV2()
+        {
+        }
+
+    }
+}

@@ -1,0 +1,13 @@
+using Zaldetia.ClickToPay.Api.Client.Constants;
+using Zaldetia.ClickToPay.Api.Client.Enums;
+using Zaldetia.ClickToPay.Api.Client.Infrastructure.Converters;
+using Zaldetia.ClickToPay.Api.Client.ViewModels;
+using Newtonsoft.Json;
+
+namespace JalleLia
+{
+    public class PaymentViewModelV2 : PaymentViewModel
+    {
+        public string TransType { get; set; }
+    }
+}

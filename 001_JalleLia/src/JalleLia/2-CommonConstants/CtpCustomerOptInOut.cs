@@ -1,0 +1,8 @@
+namespace JalleLia
+{
+	public static class CtpCustomerOptInOut
+	{
+		public const string OptIn = "I";
+		public const string OptOut = "O";
+	}
+}

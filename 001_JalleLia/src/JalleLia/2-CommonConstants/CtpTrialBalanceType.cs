@@ -1,0 +1,8 @@
+namespace JalleLia
+{
+	public enum CtpTrialBalanceType
+	{
+		SalesOrder = 0,
+		Invoice = 1
+	}
+}

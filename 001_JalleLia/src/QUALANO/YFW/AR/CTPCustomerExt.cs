@@ -1,0 +1,52 @@
+using JalleLia;
+using PX.Data;
+using PX.Data.BQL;
+using PX.Data.BQL.Fluent;
+using PX.Objects.AR.GraphExtensions.CustomerMaint_Extensions;
+using PX.Objects.PM;
+
+namespace PX.Objects.AR
+{
+    public sealed  class CTPCustomerExt : PXCacheExtension<Customer>
+    {
+        public static bool IsActive() => CTPActivation.IsActivated;
+
+        #region UsrCTPCustOptInOut
+        [PXDBString(1, IsUnicode = true)]
+        [PXDefault("D", PersistingCheck = PXPersistingCheck.Nothing)]
+        [PXUIField(DisplayName = "ClickToPay Opt In/Out")]
+        [PXStringList(
+                new string[] { "O", "I", "D" }, 
+                new string[] { "Customer Opt Out", "Customer Opt In", "Default" }
+            )]
+        public string UsrCTPCustOptInOut { get; set; }
+        public abstract class usrCTPCustOptInOut : PX.Data.BQL.BqlString.Field<usrCTPCustOptInOut> { }
+        #endregion
+
+        #region UsrCTPSoBehavior
+        [PXDBString(1, IsUnicode = true)]
+        [PXDefault("D", PersistingCheck = PXPersistingCheck.Nothing)]
+        [PXUIField(DisplayName = "ClickToPay Sales Order Behavior")]
+        [PXStringList(new string[]{ "D", "N", "A", "S" }, new string[]{ "Default", "None", "Authorize", "Sale" } )]
+        public string UsrCTPSoBehavior { get; set; }
+
+        public abstract class usrCTPSoBehavior : PX.Data.BQL.BqlString.Field<usrCTPSoBehavior> { }
+        #endregion
+
+        #region UsrCTPCustomerGuid
+        [PXDBString(100, IsUnicode = true)]
+        [PXDefault("", PersistingCheck = PXPersistingCheck.Nothing)]
+        [PXUIField(DisplayName = "ClickToPay Code", Enabled = false)]
+        public string UsrCTPCustomerGuid { get; set; }
+        public abstract class usrCTPCustomerGuid : PX.Data.BQL.BqlString.Field<usrCTPCustomerGuid> { }
+        #endregion
+
+        #region UsrCTPCustomerLink
+        [PXDBString(256, IsUnicode = true)]
+        [PXDefault("", PersistingCheck = PXPersistingCheck.Nothing)]
+        [PXUIField(DisplayName = "ClickToPay Url", Enabled = false)]
+        public string UsrCTPCustomerLink { get; set; }
+        public abstract class usrCTPCustomerLink : PX.Data.BQL.BqlBool.Field<usrCTPCustomerLink> { }
+        #endregion
+    }
+}

@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+
+namespace Zaldetia.ClickToPay.Api.Client.ViewModels
+{
+    /// <summary>
+    /// A view model representing a response for getting information and payment/credit history for an invoice
+    /// </summary>
+    public class QueryPaymentsResponseViewModel : BaseResponseViewModel
+    {
+        /// <summary>
+        /// The block number to be displayed from the set of all items matching the query
+        /// </summary>
+        public int BlockNumber { get; set; }
+
+        /// <summary>
+        /// Whether or not the block being displayed is the last available in the set of all items matching the query
+        /// </summary>
+        public bool IsEndOfSet { get; set; }
+
+        /// <summary>
+        /// The number of items per block to select for pagination
+        /// The payment provider may impose paging limits also, which this value cannot exceed
+        /// </summary>
+        public int NumItemsPerBlock { get; set; }
+    }
+
+    public class QueryInvoicePaymentsResponseViewModel : QueryPaymentsResponseViewModel
+    {
+        /// <summary>
+        /// The collection of payments that match the query
+        /// </summary>
+        public List<PaymentViewModel> Payments { get; set; }
+    }
+
+    public class QueryDocumentPaymentsResponseViewModel : QueryPaymentsResponseViewModel
+    {
+        /// <summary>
+        /// The collection of payments that match the query
+        /// </summary>
+        public List<DocumentPaymentViewModel> Payments { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Zaldetia.ClickToPay.Api.Client.ViewModels.CardBins
+{
+  public enum CardType
+  {
+    Credit,
+    Debit
+  }
+
+}

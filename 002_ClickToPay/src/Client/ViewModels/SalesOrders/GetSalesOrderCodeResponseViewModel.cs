@@ -1,0 +1,7 @@
+namespace Zaldetia.ClickToPay.Api.Client.ViewModels.SalesOrders
+{
+    public class GetSalesOrderCodeResponseViewModel : BaseResponseViewModel
+    {
+        public string ClickToPayLinkCode { get; set; }
+    }
+}

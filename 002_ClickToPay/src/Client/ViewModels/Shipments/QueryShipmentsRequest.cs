@@ -1,0 +1,12 @@
+using Zaldetia.ClickToPay.Api.Client.Abstractions;
+
+namespace Zaldetia.ClickToPay.Api.Client.ViewModels.Shipments
+{
+    public class QueryShipmentsRequest : BaseRequestViewModel
+    {
+        /// <summary>
+        /// Document Guid
+        /// </summary>
+        public string DocumentId { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using Zaldetia.ClickToPay.Api.Client.Abstractions;
+
+namespace Zaldetia.ClickToPay.Api.Client.ViewModels.Shipments
+{
+    public class UpsertShipmentRequest : BaseRequestViewModel
+    {
+        public ShipmentViewModel Shipment { get; set; }
+    }
+}
