@@ -125,7 +125,7 @@ namespace Zaldetia.ClickToPay.Api.Client
 			}
 			catch (Exception err)
 			{
-				throw new ClientApiException(
+				throw HandleAndGetException(
 				    "Error when sending the request to CTP, before attempting to parse the response",
 				    err,
 				    rawRequest,
