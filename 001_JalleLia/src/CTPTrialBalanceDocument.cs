@@ -104,7 +104,7 @@ namespace JalleLia
                     CtpCustomerId = d.CustomerId,
                     RemoveInvoices = removeInvoice,
                     RemoveSO = type == CtpTrialBalanceType.SalesOrder 
-                               && CTPTrialBalanceDocumentMaint.CheckSalesOrdersExistsInAcumatica(soGraph, d.Number),
+                               && !CTPTrialBalanceDocumentMaint.CheckSalesOrdersExistsInAcumatica(soGraph, d.Number),
                     DocumentType = type == CtpTrialBalanceType.Invoice ? "I" : "S"
                 };
 

@@ -628,7 +628,7 @@ namespace PX.Objects.SO
                     var transaction = new TransactionVm
                     {
                         Type = TransactionType.External,
-                        Gateway = Gateway.ERP,
+                        Gateway = Gateway.Erp,
                         GatewayId = soAdjust.AdjgRefNbr,
                         Amount = soAdjust.AdjAmt ?? 0,
                         AuthDate = soAdjust.AdjdDocDate ?? default

@@ -392,6 +392,19 @@ namespace JalleLia
             return isOrderCompelte;
         }
 
+        public static List<ARInvoice> GetInvoicesFromSo(string orderNbr)
+        {
+            return PXSelectJoin<ARInvoice,
+                    LeftJoin<ARTran, On<ARTran.tranType, Equal<ARInvoice.docType>,
+                        And<ARTran.refNbr, Equal<ARInvoice.refNbr>>>>,
+                    Where<ARTran.sOOrderNbr, Equal<Required<ARTran.sOOrderNbr>>,
+                        And<ARInvoice.released, Equal<True>>>>
+                .Select(CreateInstance<PXGraph>(), orderNbr).FirstTableItems
+                .Where(invoice => invoice.CuryDocBal > 0m)
+                .GroupBy(invoice => invoice.RefNbr).Select(group => group.First())
+                .ToList();
+        }
+
         private PaymentViewModel GetPaymentRecord(string paymentId)
         {
             var paymentJObject = CTPProcessAuthorizations.GetPaymentFromCtp(paymentId, setup.Current);
@@ -437,6 +450,19 @@ namespace JalleLia
                         .Select(this, bankingPaymentMethodPmInstanceId).FirstOrDefault();
       
             return bankingPaymentMethod;
+        }
+
+        private static int? GetMultiCurCashAcctID(ARPaymentEntry graph, string paymentMethodID, string currency)
+        {
+            PaymentMethodAccount account = PXSelectJoin<PaymentMethodAccount,
+                    LeftJoin<CashAccount, On<CashAccount.cashAccountID, Equal<PaymentMethodAccount.cashAccountID>>>,
+                    Where<PaymentMethodAccount.paymentMethodID, Equal<Required<PaymentMethodAccount.paymentMethodID>>,
+                        And<PaymentMethodAccount.useForAR, Equal<True>,
+                        And<CashAccount.curyID, Equal<Required<CashAccount.curyID>>>>>>
+                .Select(graph, paymentMethodID, currency);
+
+            return account?.CashAccountID
+                ?? throw new PXException(CTPMessages.CashAccountNotFoundForCurrentCurrency, currency, paymentMethodID);
         }
        
         private void CreateARInvoiceForSurcharge(CTPPayment payment, ARInvoiceEntry arInvoiceEntry)

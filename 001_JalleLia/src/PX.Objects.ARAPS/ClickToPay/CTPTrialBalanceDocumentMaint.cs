@@ -213,6 +213,88 @@ namespace JalleLia
             }
         }
 
+        public static List<ARInvoice> CheckInvoicesInAcumatica(string number)
+            => PXSelect<ARInvoice, Where<ARInvoice.refNbr, Equal<Required<ARInvoice.refNbr>>>>
+                .Select(CreateInstance<PXGraph>(), number).FirstTableItems
+                .Where(invoice => invoice.CuryDocBal > 0m).ToList();
+
+        public static bool CheckSalesOrdersExistsInAcumatica(SOOrderEntry soGraph, string number)
+            => PXSelect<SOOrder, Where<SOOrder.orderNbr, Equal<Required<SOOrder.orderNbr>>>>
+                .Select(soGraph ?? CreateInstance<SOOrderEntry>(), number).Count > 0;
+
+        public void RemoveDocumentsNotInAcumatica(CtpTrialBalanceType type)
+        {
+            CTPSetup ctpSetup = ClickToPaySetup.Select();
+            var trialBalanceGetter = new TrialBalanceGetter(ctpSetup, PXInstanceHelper.CurrentCompany.ToString());
+
+            foreach (CTPTrialBalanceDocument document in CTPTrialBalanceDocument.Select())
+            {
+                bool remove = type == CtpTrialBalanceType.Invoice
+                    ? document.DocumentType == CTPTrialBalanceDocumentType.Invoice && document.RemoveInvoices == true
+                    : document.DocumentType == CTPTrialBalanceDocumentType.SalesOrder && document.RemoveSO == true;
+                if (!remove) continue;
+
+                var response = trialBalanceGetter.RemoveCTPInvoice(document.CtpCompanyId, document.CtpCustomerId, document.Number, type);
+                if (response?.StatusCode != 10000)
+                {
+                    PXTrace.WriteWarning("Document {0} not found in Acumatica could not be removed from ClickToPay", document.Number);
+                    continue;
+                }
+
+                PXTrace.WriteInformation("Document {0} not found in Acumatica was removed from ClickToPay", document.Number);
+                document.OutstandingBalance = 0m;
+                CTPTrialBalanceDocument.Update(document);
+            }
+
+            Persist();
+        }
+
+        public List<ARInvoice> GetSyncNeededInvoicesFromAcumatica()
+        {
+            CTPSetup ctpSetup = ClickToPaySetup.Select();
+            var numbers = GetTrialBalanceNumbers(CTPTrialBalanceDocumentType.Invoice);
+
+            return PXSelect<ARInvoice, Where<ARInvoice.docType, Equal<Required<ARInvoice.docType>>, And<ARInvoice.released, Equal<True>>>>
+                .Select(this, ARDocType.Invoice).FirstTableItems
+                .Where(invoice => invoice.CuryDocBal > 0m && !numbers.Contains(invoice.RefNbr)
+                    && CTPCustomerMaintExt.IsConfiguredForClickToPay(GetCustomerExt(invoice.CustomerID), ctpSetup))
+                .ToList();
+        }
+
+        public List<SOOrder> GetSyncNeededSalesOrdersFromAcumatica()
+        {
+            CTPSetup ctpSetup = ClickToPaySetup.Select();
+            var numbers = GetTrialBalanceNumbers(CTPTrialBalanceDocumentType.SalesOrder);
+
+            return PXSelect<SOOrder>.Select(this).FirstTableItems
+                .Where(order => order.Status == SOOrderStatus.Open && order.CuryUnpaidBalance > 0m && !numbers.Contains(order.OrderNbr)
+                    && CTPCustomerMaintExt.IsConfiguredToSyncSalesOrdersToClickToPay(GetCustomerExt(order.CustomerID), ctpSetup))
+                .ToList();
+        }
+
+        public List<ARInvoice> GetArInvoiceMatchingCtpInvoiceWithImbalanceDocumentAmount()
+            => GetTrialBalanceDocuments(CTPTrialBalanceDocumentType.Invoice)
+                .SelectMany(document => PXSelect<ARInvoice, Where<ARInvoice.docType, Equal<Required<ARInvoice.docType>>, And<ARInvoice.refNbr, Equal<Required<ARInvoice.refNbr>>>>>
+                    .Select(this, ARDocType.Invoice, document.Number).FirstTableItems
+                    .Where(invoice => invoice.CuryDocBal != document.OutstandingBalance))
+                .ToList();
+
+        public List<SOOrder> GetSalesOrderMatchingCtpOrdersWithImbalanceDocumentAmount()
+            => GetTrialBalanceDocuments(CTPTrialBalanceDocumentType.SalesOrder)
+                .SelectMany(document => PXSelect<SOOrder, Where<SOOrder.orderNbr, Equal<Required<SOOrder.orderNbr>>>>
+                    .Select(this, document.Number).FirstTableItems
+                    .Where(order => order.CuryUnpaidBalance != document.OutstandingBalance))
+                .ToList();
+
+        private IEnumerable<CTPTrialBalanceDocument> GetTrialBalanceDocuments(string documentType)
+            => CTPTrialBalanceDocument.Select().FirstTableItems.Where(document => document.DocumentType == documentType);
+
+        private HashSet<string> GetTrialBalanceNumbers(string documentType)
+            => new HashSet<string>(GetTrialBalanceDocuments(documentType).Select(document => document.Number));
+
+        private CTPCustomerExt GetCustomerExt(int? customerID)
+            => ((Customer)PXSelect<Customer, Where<Customer.bAccountID, Equal<Required<Customer.bAccountID>>>>.Select(this, customerID))?.GetExtension<CTPCustomerExt>();
+
         private void InsertTrailBalanceDocument(CTPTrialBalanceDocument document)
         {
             var result = CTPTrialBalanceDocument.Cache.Insert(document);

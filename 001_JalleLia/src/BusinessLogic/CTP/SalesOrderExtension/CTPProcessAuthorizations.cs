@@ -122,6 +122,9 @@ namespace JalleLia
             return SendCaptureAndGetPayment(invoices, setup, orderExt.UsrAuthCtpPaymentId);
         }
 
+        private static List<ARInvoice> GetInvoicesReadyForCapture(SOOrder order)
+            => CTPPaymentProcess.GetInvoicesFromSo(order.OrderNbr);
+
         private static JObject SendCaptureAndGetPayment(IEnumerable<ARInvoice> invoices, CTPSetup setup,
             string ctpPaymentId)
         {

@@ -198,6 +198,18 @@ namespace PX.Objects.AR
         private bool taxCodeMatch(TaxZone taxZone, string taxZoneID)
             => taxZone.TaxZoneID == taxZoneID;
 
+        private bool IsAvalaraTaxActive(ARInvoice invoice)
+            => CTPTaxZone.Select().FirstTableItems.Any(taxZone => taxCodeMatch(taxZone, invoice.TaxZoneID) && taxZone.IsExternal == true);
+
+        public static bool IsCustomerSignedUpForClickToPay(PXGraph graph, int? customerID, CTPSetup setup)
+        {
+            if (customerID == null)
+                return false;
+
+            Customer customer = PXSelect<Customer, Where<Customer.bAccountID, Equal<Required<Customer.bAccountID>>>>.Select(graph, customerID);
+            return CTPCustomerMaintExt.IsConfiguredForClickToPay(customer?.GetExtension<CTPCustomerExt>(), setup ?? (CTPSetup)PXSelect<CTPSetup>.Select(graph));
+        }
+
         /// <summary>
         ///     Gets a new CTP key from the CTP server.
         /// </summary>

@@ -1,0 +1,14 @@
+using Zaldetia.ClickToPay.Api.Client.ViewModels;
+
+namespace JalleLia
+{
+	public static class StausClassCode
+	{
+		public const int Success = (int)StatusClassCode.Success;
+	}
+
+	public enum CtpResponseStatusClassCode
+	{
+		Successful = (int)StatusClassCode.Success
+	}
+}
