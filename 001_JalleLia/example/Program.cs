@@ -27,9 +27,9 @@ namespace JalleLia.Example
             }
             PXGraph.RegisterAssembly(typeof(CTPSetup).Assembly);
             PXDatabase.Load(args[0]);
-            int code = 0;
-            object record = null;
+            Exception error = null;
             PXCache cache = null;
+            object record = null;
             try
             {
                 if (args[1] == "Webhook")
@@ -37,30 +37,36 @@ namespace JalleLia.Example
                 else if (args[1] == "Publish")
                     Publish();
                 else
-                    (cache, record) = Screen(args[1], args.Skip(2).ToArray());
+                    Screen(args[1], args.Skip(2).ToArray(), ref cache, ref record);
             }
             catch (Exception e)
             {
-                code = 1;
-                Report(e);
+                error = e;
             }
             PXDatabase.Save(args[0]);
-            Print(cache, record);
-            return code;
+            foreach (string line in PXTrace.Lines) Console.WriteLine("Trace " + line);
+            foreach (var m in PXProcessing.Messages) Console.WriteLine("Processing " + m);
+            if (error != null) Report(error);
+            if (cache != null && record != null)
+            {
+                Console.WriteLine("Record " + cache.GetItemType().Name + ":");
+                foreach (string field in cache.Fields)
+                    Console.WriteLine("  " + field + " = " + cache.GetValue(record, field));
+            }
+            return error == null ? 0 : 1;
         }
 
-        private static (PXCache, object) Screen(string screen, string[] args)
+        private static void Screen(string screen, string[] args, ref PXCache cache, ref object record)
         {
             Type type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
                 .FirstOrDefault(t => t.Name == screen && typeof(PXGraph).IsAssignableFrom(t))
                 ?? throw new ArgumentException("No screen " + screen);
             PXGraph graph = PXGraph.CreateInstance(type);
             PXView view = graph.Views[graph.PrimaryView];
-            PXCache cache = view.Cache;
+            PXCache c = cache = view.Cache;
             var fields = args.Where(a => a.Contains('=')).Select(a => a.Split('=', 2)).ToList();
-            var keys = fields.Where(f => cache.Keys.Contains(f[0], StringComparer.OrdinalIgnoreCase)).ToList();
+            var keys = fields.Where(f => c.Keys.Contains(f[0], StringComparer.OrdinalIgnoreCase)).ToList();
 
-            object record = null;
             if (keys.Count > 0)
             {
                 object probe = cache.CreateInstance();
@@ -82,21 +88,14 @@ namespace JalleLia.Example
             if (fields.Count > keys.Count)
                 record = cache.Update(record);
 
-            try
+            foreach (string action in args.Where(a => !a.Contains('=')))
             {
-                foreach (string action in args.Where(a => !a.Contains('=')))
-                {
-                    if (!graph.Actions.ContainsKey(action)) throw new ArgumentException("No action " + action + " on " + screen);
-                    foreach (object _ in graph.Actions[action].Press()) { }
-                    record = cache.Current ?? record;
-                }
-                if (graph.Caches.Values.Any(c => c.IsDirty)) graph.Actions.PressSave();
+                if (!graph.Actions.ContainsKey(action)) throw new ArgumentException("No action " + action + " on " + screen);
+                foreach (object _ in graph.Actions[action].Press()) { }
+                record = cache.Current ?? record;
             }
-            finally
-            {
-                Console.WriteLine("Record " + cache.GetItemType().Name + ":");
-            }
-            return (cache, cache.Locate(record) ?? record);
+            if (graph.Caches.Values.Any(c => c.IsDirty)) graph.Actions.PressSave();
+            record = cache.Locate(record) ?? record;
         }
 
         private static void Webhook(string payloadPath)
@@ -128,15 +127,6 @@ namespace JalleLia.Example
                 Console.WriteLine("Redirect: " + redirect.Url);
             else
                 Console.WriteLine("Exception: " + e.GetType().Name + ": " + e.Message);
-        }
-
-        private static void Print(PXCache cache, object record)
-        {
-            foreach (string line in PXTrace.Lines) Console.WriteLine("Trace " + line);
-            foreach (var m in PXProcessing.Messages) Console.WriteLine("Processing " + m);
-            if (cache == null || record == null) return;
-            foreach (string field in cache.Fields)
-                Console.WriteLine("  " + field + " = " + cache.GetValue(record, field));
         }
     }
 }
