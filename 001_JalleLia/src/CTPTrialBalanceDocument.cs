@@ -160,7 +160,7 @@ namespace JalleLia
 
         public CtpTrialBalanceInvReponse RemoveCTPInvoice(string companyId, string customerId, string invoiceId, CtpTrialBalanceType trialBalanceType)
         {
-            var client = new RestSharp.RestClient(CTPSetup.CtpUrl + $"/invoices/update")
+            var client = new RestSharp.RestClient(CTPSetup.CtpUrl + (trialBalanceType == CtpTrialBalanceType.SalesOrder ? "/so/update" : $"/invoices/update"))
             {
                 Timeout = -1
             };
@@ -179,7 +179,9 @@ namespace JalleLia
                 OutstandingBalance = 0.00 // Set it to zero to effectively move it to payment
             };
 
-            var jsonBodyString = Newtonsoft.Json.JsonConvert.SerializeObject(invRequest);
+            var jsonBodyString = trialBalanceType == CtpTrialBalanceType.SalesOrder // an order is found by its number and zeroed in its order part
+                ? Newtonsoft.Json.JsonConvert.SerializeObject(new { invRequest.APIKey, invRequest.CompanyId, PlatformDocumentId = invoiceId, Order = new { invRequest.OutstandingBalance } })
+                : Newtonsoft.Json.JsonConvert.SerializeObject(invRequest);
             request.AddParameter("application/json", jsonBodyString, RestSharp.ParameterType.RequestBody);
 
             var response = client.Execute(request);

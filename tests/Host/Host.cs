@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
 using ClickToPayServer;
 using Newtonsoft.Json.Linq;
 using PX.Data;
@@ -39,6 +42,21 @@ namespace Tests.Host
 
         /// <summary>The database's rows of one DAC, as the host's file holds them.</summary>
         public static JArray Rows(string dac) => (JArray)JObject.Parse(PXDatabase.SaveJson())[dac];
+
+        /// <summary>The first database row of a DAC whose field has that value.</summary>
+        public static JObject Row(string dac, string key, string value) => (JObject)Rows(dac)?.FirstOrDefault(r => (string)r[key] == value);
+
+        /// <summary>Presses a screen's action as the host does.</summary>
+        public static void Press(PXGraph graph, string action) => graph.Actions[action].Press().Cast<object>().ToList();
+
+        /// <summary>A raw post to this test's ClickToPay stand-in, with the seed's API key.</summary>
+        public JObject Post(string route, JObject body)
+        {
+            body["apiKey"] ??= "demo-key";
+            using var http = new HttpClient();
+            var content = new StringContent(body.ToString(), Encoding.UTF8, "application/json");
+            return JObject.Parse(http.PostAsync(Server.Url + "/api/" + route, content).Result.Content.ReadAsStringAsync().Result);
+        }
 
         public void Dispose() => Server.Dispose();
 

@@ -230,6 +230,7 @@ namespace PX.Data
             if (e.Orig != null) e.Orig[Array.IndexOf(Info.Fields, f)] = f.Get(row);
         }
 
+        public void RaiseRowSelected(object row) => Graph.Raise(this, "RowSelected", row, null, new PXRowSelectedEventArgs(row));
         public bool RaiseExceptionHandling<F>(object row, object newValue, Exception ex) where F : IBqlField => RaiseExceptionHandling(typeof(F).Name, row, newValue, ex);
 
         internal bool RaiseExceptionHandling(string fieldName, object row, object newValue, Exception ex)

@@ -190,6 +190,7 @@ namespace PX.Data
         {
             graph.Actions["Process"] = process = new ProcessAction(graph, "Process", this, false);
             graph.Actions["ProcessAll"] = processAll = new ProcessAction(graph, "ProcessAll", this, true);
+            Cache.AllowInsert = Cache.AllowDelete = false;   // a processing list shows rows; it adds and deletes none
         }
 
         public void SetProcessDelegate(ProcessListDelegate handler) => run = list => handler(list);

@@ -80,6 +80,32 @@ namespace PX.Objects.SO
             order.Status = order.Hold == true ? SOOrderStatus.Hold : SOOrderStatus.Open;
         }
 
+        // The order's bill-to and ship-to address and contact are copies of its customer's defaults.
+        protected virtual void SOOrder_RowInserted(PXCache sender, PXRowInsertedEventArgs e) => SetAddresses((SOOrder)e.Row);
+
+        protected virtual void SOOrder_CustomerID_FieldUpdated(PXCache sender, PXFieldUpdatedEventArgs e) => SetAddresses((SOOrder)e.Row);
+
+        private void SetAddresses(SOOrder order)
+        {
+            Customer customer = PXSelect<Customer, Where<Customer.bAccountID, Equal<Required<Customer.bAccountID>>>>.Select(this, order.CustomerID);
+            if (customer == null) return;
+            int? CopyAddress(int? id)
+            {
+                CR.Address a = PXSelect<CR.Address, Where<CR.Address.addressID, Equal<Required<CR.Address.addressID>>>>.Select(this, id);
+                return a == null ? null : ((SOAddress)Caches[typeof(SOAddress)].Insert(new SOAddress { AddressLine1 = a.AddressLine1,
+                    AddressLine2 = a.AddressLine2, City = a.City, State = a.State, CountryID = a.CountryID, PostalCode = a.PostalCode })).AddressID;
+            }
+            int? CopyContact(int? id)
+            {
+                CR.Contact c = PXSelect<CR.Contact, Where<CR.Contact.contactID, Equal<Required<CR.Contact.contactID>>>>.Select(this, id);
+                return c == null ? null : ((SOContact)Caches[typeof(SOContact)].Insert(new SOContact { Salutation = (c.FirstName + " " + c.LastName).Trim() })).ContactID;
+            }
+            order.BillAddressID = CopyAddress(customer.DefBillAddressID ?? customer.DefAddressID);
+            order.ShipAddressID = CopyAddress(customer.DefAddressID);
+            order.BillContactID = CopyContact(customer.DefContactID);
+            order.ShipContactID = CopyContact(customer.DefContactID);
+        }
+
         protected virtual void SOOrder_RowSelected(PXCache sender, PXRowSelectedEventArgs e)
         {
             if (e.Row is not SOOrder order) return;

@@ -20,8 +20,9 @@ namespace JalleLia.Graphs
 
 		#region Event Handlers
 		[PXOverride]
-		public virtual void Persist()
+		public virtual void Persist(System.Action baseMethod)
 		{
+			baseMethod();
 			var ext = Base.Document.Current.GetExtension<CTPARInvoiceExt>();
 			if (ext.UsrCTPSyncNeeded == true)
 			{

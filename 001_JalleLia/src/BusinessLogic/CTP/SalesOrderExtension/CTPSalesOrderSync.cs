@@ -280,6 +280,7 @@ namespace JalleLia
 
 				decimal GetOutstandingBalance()
 				{
+					if (clickToPaySalesOrder == null) return 0m; // not sent to ClickToPay yet (no guid)
 					var clickToPayAmount = clickToPaySalesOrder["errorMessage"]?.ToString();
 					bool notFound = clickToPayAmount != "Item not found";
 

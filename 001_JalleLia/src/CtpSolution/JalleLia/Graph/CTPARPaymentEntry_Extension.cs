@@ -610,6 +610,7 @@ namespace PX.Objects.AR
                 graph.Document.Cache.SetStatus(register, PXEntryStatus.Held);
                 graph.Document.Cache.IsDirty = true;
                 graph.Document.Cache.Update(register);
+                graph.Persist();
             }
             catch (Exception exc)
             {

@@ -175,7 +175,7 @@ namespace PX.Objects.AR
         CustomerCode = CustomerCode.ToString(),
       };
       var queryCustomerResponseViewModel = ctpAcumatica.Client.QueryCustomer(queryCustomerRequestViewModel);
-      var guid = queryCustomerResponseViewModel?.Customer == null && queryCustomerResponseViewModel.StatusCode == 50006m ? string.Empty : queryCustomerResponseViewModel.Customer.Guid;
+      var guid = queryCustomerResponseViewModel?.Customer == null && queryCustomerResponseViewModel.StatusCode == 50006m ? string.Empty : queryCustomerResponseViewModel.Customer?.Guid;
 
       if (queryCustomerResponseViewModel.StatusCode != 10000m
         && queryCustomerResponseViewModel.StatusCode != 50006m)
