@@ -50,12 +50,15 @@ namespace Tests.Host
         public static void Press(PXGraph graph, string action) => graph.Actions[action].Press().Cast<object>().ToList();
 
         /// <summary>A raw post to this test's ClickToPay stand-in, with the seed's API key.</summary>
-        public JObject Post(string route, JObject body)
+        public JObject Post(string route, JObject body) => Post(Server.Url + "/api/", route, body);
+
+        /// <summary>A raw post to the ClickToPay stand-in at <paramref name="api"/> (the setup's CtpUrl), with the seed's API key.</summary>
+        public static JObject Post(string api, string route, JObject body)
         {
             body["apiKey"] ??= "demo-key";
             using var http = new HttpClient();
             var content = new StringContent(body.ToString(), Encoding.UTF8, "application/json");
-            return JObject.Parse(http.PostAsync(Server.Url + "/api/" + route, content).Result.Content.ReadAsStringAsync().Result);
+            return JObject.Parse(http.PostAsync(api + route, content).Result.Content.ReadAsStringAsync().Result);
         }
 
         public void Dispose() => Server.Dispose();

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using JalleLia;
 using JalleLia.DAC;
 using Newtonsoft.Json.Linq;
@@ -16,14 +14,11 @@ namespace Tests.Host
     [Collection("Host")]
     public class PaymentTests
     {
-        /// <summary>A raw post to the ClickToPay stand-in at <paramref name="api"/> (the setup's CtpUrl).</summary>
+        /// <summary>A raw post for company 2 to the ClickToPay stand-in at <paramref name="api"/> (the setup's CtpUrl).</summary>
         private static JObject Post(string api, string route, JObject body)
         {
-            body["apiKey"] = "demo-key";
             body["companyId"] = "2";
-            using var http = new HttpClient();
-            var content = new StringContent(body.ToString(), Encoding.UTF8, "application/json");
-            return JObject.Parse(http.PostAsync(api + route, content).Result.Content.ReadAsStringAsync().Result);
+            return Host.Post(api, route, body);
         }
 
         private static JObject Post(Host host, string route, JObject body) => Post(host.Server.Url + "/api/", route, body);

@@ -1,6 +1,4 @@
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using JalleLia;
 using Newtonsoft.Json.Linq;
 using PX.Data;

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using JalleLia;
 using Newtonsoft.Json.Linq;
 using PX.Data;
