@@ -56,6 +56,9 @@ namespace Tests.Host
             Assert.Equal("O", (string)Customer(1002)["UsrCTPCustOptInOut"]);
             Assert.Equal("rotated-key", (string)Host.Rows("CTPSetup")[0]["CtpApiKey"]);
             Assert.Equal("rotated-key", OpenSetup().ClickToPaySetup.Current.OldCtpApiKey);
+
+            OpenSetup(nameof(CTPSetup.CTPCustomerLinkDuration), 6).Actions.PressSave();
+            Assert.Equal(6, OpenSetup().ClickToPaySetup.Current.CTPCustomerLinkDuration);
         }
 
         [Fact]
@@ -145,6 +148,26 @@ namespace Tests.Host
             var warnings = PXUIFieldAttribute.GetErrors(graph.BAccount.Cache, graph.BAccount.Current, PXErrorLevel.Warning);
             Assert.Equal("Error occured during call to ClickToPay: Error: Invalid API key", Assert.Single(warnings).Value);
             Assert.Null((string)Customer(1002)["UsrCTPCustomerGuid"]);
+        }
+
+        [Fact]
+        public void J3_failed_update_keeps_the_stored_guid_and_link()
+        {
+            using var host = new Host();
+            OpenCustomer(1001).Actions["CTPSyncClickToPayCustomer"].Press();
+            var guid = (string)Customer(1001)["UsrCTPCustomerGuid"];
+            var link = (string)Customer(1001)["UsrCTPCustomerLink"];
+            var db = JObject.Parse(PXDatabase.SaveJson());
+            db["Contact"].First(c => (int)c["ContactID"] == 1).Remove();
+            PXDatabase.LoadJson(db.ToString());
+
+            var graph = OpenCustomer(1001);
+            graph.Actions["CTPSyncClickToPayCustomer"].Press();
+
+            Assert.Single(PXUIFieldAttribute.GetErrors(graph.BAccount.Cache, graph.BAccount.Current, PXErrorLevel.Warning));
+            Assert.False(string.IsNullOrEmpty(guid));
+            Assert.Equal(guid, (string)Customer(1001)["UsrCTPCustomerGuid"]);
+            Assert.Equal(link, (string)Customer(1001)["UsrCTPCustomerLink"]);
         }
     }
 }

@@ -107,8 +107,8 @@ namespace PX.Objects.AR
     public const string CustomerLinkName = "CTPLink";
     public const string CTPGetOrCreateCustomerLinkSuffix = "/CUSTOMERLINKS/GETORCREATE";
 
-    public PXAction<ARInvoice> CTPNavigateToClickToPayLink;
-    public PXAction<ARInvoice> CTPSyncClickToPayCustomer;
+    public PXAction<Customer> CTPNavigateToClickToPayLink;
+    public PXAction<Customer> CTPSyncClickToPayCustomer;
 
     public static bool IsActive()
     {
@@ -145,6 +145,8 @@ namespace PX.Objects.AR
         CTPCustomerExt ctpCustomerExt = Base.CurrentCustomer.Current.GetExtension<CTPCustomerExt>();
         var ctpAcumatica = CTPAcumatica.Create(Base);
         var ctpCustomer = SyncCTPCustomer(ctpAcumatica);
+        if (ctpCustomer == null)
+          return;
         ctpCustomerExt.UsrCTPCustomerGuid = ctpCustomer?.Guid;
 
         JObject custLinkJSON = GetOrCreateCustomerLink();
@@ -301,7 +303,7 @@ namespace PX.Objects.AR
       request.AddHeader("Content-Type", "application/json");
       request.AddParameter("application/json",
         "{\r\n    \"apiKey\": \"" + CtpApiKey + "\",\r\n    \"companyId\": \"" + CompanyId + "\"," +
-        $"\r\n    \"customerId\": \"{CustomerId}\"," +
+        $"\r\n    \"customerId\": \"{CustomerId}\"" +
         "\r\n}\r\n\r\n", ParameterType.RequestBody);
       IRestResponse response = client.Execute(request);
       JObject queryResponse = JObject.Parse(response.Content);

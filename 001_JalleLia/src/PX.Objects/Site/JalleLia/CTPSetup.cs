@@ -44,7 +44,7 @@ namespace JalleLia
         }
     }
     [Serializable]
-    [PXPrimaryGraph(typeof(CTPSetup))]
+    [PXPrimaryGraph(typeof(CTPSetupMaint))]
     [PXCacheName("ClickToPay Setup")]
     public class CTPSetup : IBqlTable
     {
@@ -302,6 +302,7 @@ namespace JalleLia
         public abstract class syncVaultedCardsToJalriNo : PX.Data.BQL.BqlBool.Field<syncVaultedCardsToJalriNo> { }
         #endregion
         #region CTPCustomerLinkDuration
+        [PXDBInt()]
         [PXDefault(PersistingCheck = PXPersistingCheck.Nothing)]
         [PXUIField(DisplayName = "Customer Link Duration", Visible = false)]
         public virtual int? CTPCustomerLinkDuration
@@ -334,7 +335,7 @@ namespace JalleLia
                 this._BulkInvoiceReleaseThrottleValue = value;
             }
         }
-        public abstract class bulkInvoiceReleaseThrottleValue : PX.Data.BQL.BqlString.Field<bulkInvoiceReleaseThrottleValue> { }
+        public abstract class bulkInvoiceReleaseThrottleValue : PX.Data.BQL.BqlInt.Field<bulkInvoiceReleaseThrottleValue> { }
         #endregion
         #region ctpSurchargeItemID
         [PXDBInt]

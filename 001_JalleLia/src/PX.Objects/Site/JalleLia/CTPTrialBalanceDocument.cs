@@ -16,7 +16,7 @@ using PX.Objects.AR.CCPaymentProcessing.Helpers.Common;
 namespace JalleLia
 {
     [Serializable]
-    [PXPrimaryGraph(typeof(CTPSetup))]
+    [PXPrimaryGraph(typeof(CTPTrialBalanceDocumentMaint))]
     [PXCacheName("ClickToPay Trial Balance Document")]
     public class CTPTrialBalanceDocument : IBqlTable
     {

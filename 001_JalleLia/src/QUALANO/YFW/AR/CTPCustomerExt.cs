@@ -46,7 +46,7 @@ namespace PX.Objects.AR
         [PXDefault("", PersistingCheck = PXPersistingCheck.Nothing)]
         [PXUIField(DisplayName = "ClickToPay Url", Enabled = false)]
         public string UsrCTPCustomerLink { get; set; }
-        public abstract class usrCTPCustomerLink : PX.Data.BQL.BqlBool.Field<usrCTPCustomerLink> { }
+        public abstract class usrCTPCustomerLink : PX.Data.BQL.BqlString.Field<usrCTPCustomerLink> { }
         #endregion
     }
 }
