@@ -76,6 +76,41 @@ namespace Tests.Host
         }
 
         [Fact]
+        public void J6_release_pays_the_order_of_the_adjusted_type_when_another_type_shares_its_number()
+        {
+            string guid = null;
+            using var host = new Host(data: db =>
+            {
+                guid = (string)Post((string)db["CTPSetup"][0]["CtpUrl"], "so/create", new JObject
+                {
+                    ["order"] = new JObject { ["platformDocumentId"] = "SO-0091", ["amount"] = 25 }, ["platform"] = new JObject { ["companyId"] = "2" },
+                })["soGuid"];
+                var order = (JObject)db["SOOrder"].Single(o => (string)o["OrderNbr"] == "SO-0091");
+                var other = (JObject)order.DeepClone();
+                other["OrderType"] = "IN";
+                ((JArray)db["SOOrder"]).Insert(0, other);
+                order["UsrCTPSOGuid"] = guid;
+            });
+
+            Press("PMT", "PM-0091", "Release", ("Hold", false));
+
+            var order = (JObject)Post(host, "so/query", new JObject { ["soGuid"] = guid })["salesOrders"][0];
+            Assert.Equal(0m, (decimal)order["order"]["outstandingBalance"]);
+        }
+
+        [Fact]
+        public void J6_when_clicktopay_cannot_be_reached_the_payment_flags_its_invoice_for_sync()
+        {
+            using var host = new Host();
+            host.Server.Dispose();
+
+            Press("PMT", "PM-0092", "SyncCTPPayments");
+
+            Assert.True((bool)Row("ARInvoice", i => (string)i["RefNbr"] == "AR-0002")["UsrCTPSyncNeeded"]);
+            Assert.Null((string)Payment("PMT", "PM-0092")["UsrCTPArPaymentId"]);
+        }
+
+        [Fact]
         public void J6_void_of_a_clicktopay_payment_reverses_it_by_its_numeric_reference()
         {
             foreach (var (extRefNbr, error) in new[]

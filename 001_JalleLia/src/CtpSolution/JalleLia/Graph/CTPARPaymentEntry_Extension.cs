@@ -239,15 +239,17 @@ namespace PX.Objects.AR
             if (externalPaymentRequestRequests.Count == 0)
                 return;
             var graph = PXGraph.CreateInstance<ARPaymentEntry>();
-            try
+            PXLongOperation.StartOperation(graph, () =>
             {
-                PXLongOperation.StartOperation(graph,
-                    () => { SendInvoicePaymentDataToClickToPay(externalPaymentRequestRequests, listArRegister); });
-            }
-            catch (Exception excp)
-            {
-                SetInvoiceWithCtpSyncErrorFlag(externalPaymentRequestRequests);
-            }
+                try
+                {
+                    SendInvoicePaymentDataToClickToPay(externalPaymentRequestRequests, listArRegister);
+                }
+                catch (Exception excp)
+                {
+                    SetInvoiceWithCtpSyncErrorFlag(externalPaymentRequestRequests);
+                }
+            });
         }
 
         private bool IsSoAdjustAClickToPayType(SOAdjust soAdjust)
@@ -270,7 +272,7 @@ namespace PX.Objects.AR
                 bool isClickToPayPayment = IsSoAdjustAClickToPayType(adjust);
                 if (isClickToPayPayment)
                     continue;
-                var order = (SOOrder)SelectFrom<SOOrder>.Where<SOOrder.orderNbr.IsEqual<@P.AsString>>.View.Select(Base, adjust.AdjdOrderNbr);
+                var order = (SOOrder)SelectFrom<SOOrder>.Where<SOOrder.orderType.IsEqual<@P.AsString>.And<SOOrder.orderNbr.IsEqual<@P.AsString>>>.View.Select(Base, adjust.AdjdOrderType, adjust.AdjdOrderNbr);
                 var ctpSoOrderExt = order.GetExtension<CTPSOOrderExt>();
                 orderPayments.Add(new SoOrderPayments()
                 {
@@ -289,7 +291,7 @@ namespace PX.Objects.AR
 
         private void SetInvoiceWithCtpSyncErrorFlag(List<LogExternalPaymentRequestViewModel> externalPaymentRequestRequests)
         {
-            var graph = PXGraph.CreateInstance<ARPaymentEntry>();
+            var graph = PXGraph.CreateInstance<ARInvoiceEntry>();
             var invoiceExtMaint = graph.GetExtension<CTPARInvoiceEntry_Extension>();
             foreach (var externalPaymentRequestRequest in externalPaymentRequestRequests)
             {
@@ -306,7 +308,7 @@ namespace PX.Objects.AR
         private void SetInvoiceWithCtpSyncErrorFlag(string arRegisterRefNbr)
         {
             
-            var graph = PXGraph.CreateInstance<ARPaymentEntry>();
+            var graph = PXGraph.CreateInstance<ARInvoiceEntry>();
             var invoiceExtMaint = graph.GetExtension<CTPARInvoiceEntry_Extension>();
             SetInvoiceWithCtpSyncErrorFlag(arRegisterRefNbr, invoiceExtMaint);
         }
@@ -548,8 +550,9 @@ namespace PX.Objects.AR
         private static ARPayment CastArRegisterToArPayment(PXGraph graph, ARRegister ardoc)
         {
             var payment = (ARPayment)PXSelect<ARPayment,
-                Where<ARPayment.refNbr, Equal<Required<ARPayment.refNbr>>>>.Select(graph,
-                ardoc.RefNbr);
+                Where<ARPayment.docType, Equal<Required<ARPayment.docType>>,
+                    And<ARPayment.refNbr, Equal<Required<ARPayment.refNbr>>>>>.Select(graph,
+                ardoc.DocType, ardoc.RefNbr);
 
             return payment;
         }
