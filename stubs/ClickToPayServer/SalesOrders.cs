@@ -112,7 +112,14 @@ namespace ClickToPayServer
             };
         }
 
-        private JObject GetOrderCode(JObject request) => new JObject { ["clickToPayLinkCode"] = OrderOf(request).Code };
+        /// <summary>The order's link code; a company or customer sent must be the order's own.</summary>
+        private JObject GetOrderCode(JObject request)
+        {
+            var order = OrderOf(request);
+            if (!Fits(S(request, "companyId"), OrderCompany(order)) || !Fits(S(request, "customerId"), S(order.Data["customer"], "erpId")))
+                throw Missing();
+            return new JObject { ["clickToPayLinkCode"] = order.Code };
+        }
 
         private JObject QueryOrder(JObject request)
         {

@@ -49,6 +49,7 @@ namespace Tests.Host
             Assert.False(ext.UsrCTPSyncNeeded);
             Assert.Equal(host.Server.Url + "/SalesOrders/ClickToPay?code=" + ext.UsrCTPSoCode, ext.UsrCTPSOLink);
             Assert.False(string.IsNullOrEmpty(ext.UsrCTPSoCode));
+            Assert.Equal((string)host.Post("so/getCode", new JObject { ["companyId"] = "2", ["customerId"] = "1001", ["salesOrderId"] = ext.UsrCTPSOGuid })["clickToPayLinkCode"], ext.UsrCTPSoCode);
             Assert.False(string.IsNullOrEmpty((string)Host.Row("Customer", "BAccountID", "1001")["UsrCTPCustomerGuid"]));
             Assert.True((bool)Host.Row("SOAdjust", "AdjgRefNbr", "PM-0100")["UsrCTPSyncedWithClickToPay"]);
             Assert.Equal(ext.UsrCTPSOGuid, (string)Host.Row("SOOrder", "OrderNbr", "SO-0001")["UsrCTPSOGuid"]);
@@ -88,6 +89,29 @@ namespace Tests.Host
             graph.Actions.PressSave();
             Host.Press(graph, "CTPSyncClickToPaySalesOrder");
             Assert.Equal("Ada", (string)Order(host, Ext(graph).UsrCTPSOGuid)["billing"]["firstName"]);
+        }
+
+        [Fact]
+        public void J5_sync_sends_only_the_order_own_lines_and_works_with_manual_numbering()
+        {
+            using var host = new Host(db =>
+            {
+                db["Numbering"].First(n => (string)n["NumberingID"] == "SOORDER")["UserNumbering"] = true;
+                var quote = (JObject)db["SOOrder"].First(o => (string)o["OrderNbr"] == "SO-0001").DeepClone();
+                quote["OrderType"] = "QT";
+                ((JArray)db["SOOrder"]).Add(quote);
+                ((JArray)db["SOLine"]).Add(new JObject
+                {
+                    ["OrderType"] = "QT", ["OrderNbr"] = "SO-0001", ["LineNbr"] = 1, ["InventoryID"] = 2, ["TranDesc"] = "Gadget",
+                    ["Qty"] = 1.0, ["CuryUnitPrice"] = 20.0, ["CuryExtPrice"] = 20.0, ["CuryLineAmt"] = 20.0,
+                });
+            });
+            var graph = Open("SO-0001");
+
+            Host.Press(graph, "CTPSyncClickToPaySalesOrder");
+
+            var sent = Order(host, Ext(graph).UsrCTPSOGuid);
+            Assert.Equal(new[] { "Widget" }, sent["lineItems"].Select(l => (string)l["description"]).ToArray());
         }
 
         [Fact]
@@ -140,6 +164,31 @@ namespace Tests.Host
             Assert.Contains(PXTrace.Lines, l => l.Contains("Sales Orders With Undownloaded Authorizations Cannot Be Deleted"));
             Assert.NotNull(Host.Row("SOOrder", "OrderNbr", "SO-0001"));
             Assert.Equal(150m, (decimal)Order(host, Ext(graph).UsrCTPSOGuid)["order"]["amount"]);
+        }
+
+        [Fact]
+        public void J5_delete_refused_while_authorized_leaves_the_order_at_clickToPay()
+        {
+            using var host = new Host(seed: WithoutPortalAuth);
+            var graph = Open("SO-0001");
+            Host.Press(graph, "CTPSyncClickToPaySalesOrder");
+            Ext(graph).UsrCTPAuthTransactionID = "GX-5002";
+
+            Host.Press(graph, "Delete");
+
+            Assert.NotNull(Host.Row("SOOrder", "OrderNbr", "SO-0001"));
+            Assert.Equal(150m, (decimal)Order(host, Ext(graph).UsrCTPSOGuid)["order"]["outstandingBalance"]);
+        }
+
+        [Fact]
+        public void J5_delete_goes_ahead_for_an_order_clickToPay_does_not_know()
+        {
+            using var host = new Host(db => db["SOOrder"].First(o => (string)o["OrderNbr"] == "SO-0002")["UsrCTPSOGuid"] = Guid.NewGuid().ToString());
+            var graph = Open("SO-0002");
+
+            Host.Press(graph, "Delete");
+
+            Assert.Null(Host.Row("SOOrder", "OrderNbr", "SO-0002"));
         }
 
         [Fact]

@@ -184,7 +184,7 @@ namespace PX.Objects.SO
         {
             SOOrder row = e.Row;
             if (row == null) return;
-            if (e.OldValue == null || e.OldValue == (object)e.NewValue) return;
+            if (e.OldValue == null || Equals(e.OldValue, e.NewValue)) return;
             CTPSOOrderExt orderExt = row.GetExtension<CTPSOOrderExt>();
             orderExt.UsrCTPIsCurrencyChanged = true;
             orderExt.UsrCTPSyncNeeded = true;
@@ -194,7 +194,7 @@ namespace PX.Objects.SO
         {
             SOOrder row = e.Row;
             if (row == null) return;
-            if (e.OldValue == null || e.OldValue == (object)e.NewValue) return;
+            if (e.OldValue == null || Equals(e.OldValue, e.NewValue)) return;
             CTPSOOrderExt orderExt = row.GetExtension<CTPSOOrderExt>();
             orderExt.UsrCTPSyncNeeded = true;
         }
@@ -217,7 +217,7 @@ namespace PX.Objects.SO
                 NotifyUserOfBlockedDelete("Sales Orders With Undownloaded Authorizations Cannot Be Deleted. You must first download " +
                                           "then void the Authorization before you can delete a SO");
             }
-            else if (HasAClickToPaySoGuid(order))
+            else if (HasAClickToPaySoGuid(order) && !e.Cancel)
             {
                 MarkSOAsZeroBalance(order.UsrCTPSOGuid);
             }
@@ -514,7 +514,7 @@ namespace PX.Objects.SO
 
             //Get CTP SO Code
             salesOrderExt.UsrCTPSoCode = GetCtpSoCode(
-                salesOrderExt.UsrCTPSOGuid, salesOrder.CustomerID.ToString(), salesOrder.ToString());
+                salesOrderExt.UsrCTPSOGuid, PXInstanceHelper.CurrentCompany.ToString(), salesOrder.CustomerID.ToString());
 
             //Set CTP SO Link to the SO
             string customerSoLink = ctpPortalUrl + "/SalesOrders/ClickToPay" + "?code=" + salesOrderExt.UsrCTPSoCode;
@@ -595,7 +595,8 @@ namespace PX.Objects.SO
             
             List<LineItemVm> lineItems = new List<LineItemVm>();
 
-            foreach (var row in PXSelect<SOLine, Where<SOLine.orderNbr, Equal<Required<SOOrder.orderNbr>>>>.Select(Base, salesOrder.RefNbr))
+            foreach (var row in PXSelect<SOLine, Where<SOLine.orderNbr, Equal<Required<SOOrder.orderNbr>>,
+                         And<SOLine.orderType, Equal<Required<SOOrder.orderType>>>>>.Select(Base, salesOrder.RefNbr, salesOrder.OrderType))
             {
                 SOLine line = row;
                 LineItemVm lineItemVm = new LineItemVm
@@ -718,7 +719,7 @@ namespace PX.Objects.SO
                     IsEqual<SOOrderType.orderNumberingID.FromCurrent>.
                     And<Numbering.userNumbering.IsEqual<boolFalse>>>.
                     View.Select(Base);
-            if (salesOrder.OrderNbr.Trim() != newNumbering.NewSymbol.Trim()) 
+            if (salesOrder.OrderNbr.Trim() != newNumbering?.NewSymbol?.Trim()) 
             {
                 CTPSOOrderExt ctpSoOrderExt = salesOrder.GetExtension<CTPSOOrderExt>();
                 if (ctpSoOrderExt != null)
@@ -767,7 +768,7 @@ namespace PX.Objects.SO
                 Customer = soBaseRequest.Customer,
                 Transactions = soBaseRequest.Transactions
             };
-            var hashCode = body.GetHashCode();
+            var hashCode = GetHashCode(BuildSoJsonBody(salesOrder, ctpSoOrderExt, soBaseRequest.Customer.Guid, true));
             CreateResponseVm response = ctpAcumatica.Client.UpdateSalesOrder(body);
             if (response.StatusCode != 10000)
             {
@@ -954,7 +955,7 @@ namespace PX.Objects.SO
             ""gateway"": ""ERP"",
             ""gatewayId"": ""{transactionId}"",
             ""authDate"": ""{dateString}"",
-            ""amount"": {amount}
+            ""amount"": {amount.ToString(CultureInfo.InvariantCulture)}
         }}
     ],
     ""customer"": 
@@ -962,7 +963,7 @@ namespace PX.Objects.SO
         }},
     ""platform"": 
         {{
-            ""companyId"": ""2"",
+            ""companyId"": ""2""
         }}
 }}
 ";
@@ -1139,7 +1140,7 @@ namespace PX.Objects.SO
             };
             
             foreach (var soLine in PXSelect<SOLine, Where<SOLine.orderNbr, 
-                         Equal<Required<SOOrder.orderNbr>>>>.Select(Base, salesOrder.RefNbr))
+                         Equal<Required<SOOrder.orderNbr>>, And<SOLine.orderType, Equal<Required<SOOrder.orderType>>>>>.Select(Base, salesOrder.RefNbr, salesOrder.OrderType))
             {
                 SOLine line = soLine;
                 JObject thisItem = new JObject

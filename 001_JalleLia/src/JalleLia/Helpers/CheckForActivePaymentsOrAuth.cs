@@ -25,7 +25,7 @@ namespace JalleLia.Helpers
 
 			var salesOrderAsJObject = soHelper.Execute();
 
-			PaymentsJArray = (JArray) salesOrderAsJObject["salesOrders"]?[0]?["payments"];
+			PaymentsJArray = salesOrderAsJObject["salesOrders"]?.FirstOrDefault()?["payments"] as JArray ?? new JArray();
 
 			return HasPayments();
 		}

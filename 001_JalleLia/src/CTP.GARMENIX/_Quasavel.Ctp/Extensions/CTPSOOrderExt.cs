@@ -36,7 +36,7 @@ namespace PX.Objects.SO
         [PXUIField(DisplayName = "ClickToPay Url", Enabled = false)]
         [PXDefault(defaultValue: "", PersistingCheck = PXPersistingCheck.Nothing)]
         public String UsrCTPSOLink { get; set; }
-        public abstract class usrCTPSOLink : PX.Data.BQL.BqlBool.Field<usrCTPSOLink> { }
+        public abstract class usrCTPSOLink : PX.Data.BQL.BqlString.Field<usrCTPSOLink> { }
 
         #endregion
 
