@@ -5,6 +5,7 @@ using JalleLia.DAC;
 using Newtonsoft.Json.Linq;
 using PX.Data;
 using PX.Objects.AR;
+using PX.Objects.CA;
 using PX.Objects.SO;
 using Xunit;
 
@@ -215,6 +216,42 @@ namespace Tests.Host
                 "#1 RowError: The Banking Payment Method Cannot Be Other Than Cash Check When Using ClickToPay" }, PXProcessing.Messages.Select(m => m.ToString()));
             Assert.Equal(2, Post(host, "payments/queryAll", new JObject { ["notRetrievedOnly"] = true })["payments"].Count());
             Assert.Null(Host.Rows("ARPayment").FirstOrDefault(p => (string)p["ExtRefNbr"] == "5005"));
+        }
+
+        [Fact]
+        public void J7_an_authorization_stays_undownloaded_until_each_of_its_orders_is_marked()
+        {
+            using var host = new Host(seed: s =>
+            {
+                var auth = SalePayment(5007, 35m, "SO-0091", "SalesOrder");
+                auth["transactionType"] = "Auth";
+                auth["documents"][0]["amount"] = 25m;
+                // SO-0099 is not in the database: that order fails after SO-0091 is saved
+                ((JArray)auth["documents"]).Add(new JObject { ["documentId"] = "SO-0099", ["documentType"] = "SalesOrder", ["amount"] = 10m });
+                s["payments"] = new JArray(auth);
+            });
+
+            PXGraph.CreateInstance<CTPPaymentProcess>().Actions["ProcessAll"].Press();
+
+            Assert.Contains(PXProcessing.Messages, m => m.Level == PXErrorLevel.RowError);
+            Assert.Equal("5007", (string)Post(host, "payments/queryAll", new JObject { ["notRetrievedOnly"] = true })["payments"].Single()["id"]);
+        }
+
+        [Fact]
+        public void J7_a_payment_processed_again_after_a_failure_gets_one_surcharge_invoice()
+        {
+            using var host = new Host(
+                data: db => db["PaymentMethod"].Single(m => (string)m["PaymentMethodID"] == "CTPCC")["PaymentType"] = "CCD",
+                seed: s => s["payments"] = new JArray(s["payments"][0]));
+
+            PXGraph.CreateInstance<CTPPaymentProcess>().Actions["ProcessAll"].Press();
+            Assert.Equal("#0 RowError: The Banking Payment Method Cannot Be Other Than Cash Check When Using ClickToPay", PXProcessing.Messages.Single().ToString());
+            PXDatabase.Update<PaymentMethod>(new PXDataFieldAssign<PaymentMethod.paymentType>("CHC"), new PXDataFieldRestrict<PaymentMethod.paymentMethodID>("CTPCC"));
+            PXGraph.CreateInstance<CTPPaymentProcess>().Actions["ProcessAll"].Press();
+
+            Assert.Single(Host.Rows("ARInvoice"), i => (string)i["UsrCTPDocRefNbr"] == "AR-0001");
+            Assert.Equal(60m, (decimal)Row("ARPayment", p => (string)p["ExtRefNbr"] == "5001")["CuryOrigDocAmt"]);
+            Assert.Empty(Post(host, "payments/queryAll", new JObject { ["notRetrievedOnly"] = true })["payments"]);
         }
 
         [Fact]

@@ -44,8 +44,7 @@ namespace JalleLia.Document
             foreach (ARAdjust adj in adjustments)
             {
                 System.Diagnostics.Debug.Assert(adj.AdjAmt != null, "adj.AdjAmt != null");
-                System.Diagnostics.Debug.Assert(adj.StatementDate != null, "adj.StatementDate != null");
-                result.Add(new CTPPayment { Amount = adj.AdjAmt.Value, Timestamp = adj.StatementDate.Value });
+                result.Add(new CTPPayment { Amount = adj.AdjAmt.Value, Timestamp = adj.StatementDate.GetValueOrDefault() });
             }
 
             return result;

@@ -219,8 +219,8 @@ namespace JalleLia
 
                 soMaintGraph.CurrentDocument.Update(soOrder);
                 soMaintGraph.Persist();
-                CtpAcumatica.MarkPaymentRetrieved(long.Parse(paymentObject.Id));
             }
+            CtpAcumatica.MarkPaymentRetrieved(long.Parse(paymentObject.Id));
         }
         
         private void CreatePayment(CTPPayment paymentData, List<ARInvoice> invoiceList = null)
@@ -335,9 +335,9 @@ namespace JalleLia
                             PXTrace.WriteInformation("The SO indicates it is complete: Looking for invoices to apply");
                             var invoices = GetInvoicesFromSo(soNbr);
                             var totalBalance = invoices.Sum(x => x.CuryDocBal);
-                            if (totalBalance != paymentFromCtp.Amount)
+                            if (totalBalance != thePayment.Amount)
                                 throw new PXException("The Payment Amount {0} Does Not Match Sum Of Invoices {1}",
-                                    paymentFromCtp.Amount,
+                                    thePayment.Amount,
                                     totalBalance);
 
                             foreach (var invoiceData in invoices)
@@ -487,7 +487,7 @@ namespace JalleLia
 
                     CreateARInvoice(invoicesViewModels.InvoiceId, payment.CustomerID, invoicesViewModels.Surcharge,
                         invoicesViewModels.DocumentType,
-                        arInvoiceEntry, paymentData.Currency);
+                        arInvoiceEntry, paymentData.Currency, payment.Id);
                     payment.Amount = payment.Amount - surchargeAmount;
                 }
                 else
@@ -504,21 +504,26 @@ namespace JalleLia
         }
 
         private void CreateARInvoice(string documentNbr, int? customerId, decimal? surchargeAmount, string documentType,
-            ARInvoiceEntry arInvoiceEntry, string currency)
+            ARInvoiceEntry arInvoiceEntry, string currency, string paymentId)
         {
 
             var qty = 1;
+            if (PXSelect<ARInvoice, Where<ARInvoice.invoiceNbr, Equal<Required<ARInvoice.invoiceNbr>>,
+                    And<CTPARInvoiceExt.usrCTPDocRefNbr, Equal<Required<CTPARInvoiceExt.usrCTPDocRefNbr>>>>>
+                    .Select(this, paymentId, documentNbr).Count > 0)
+                return;
             var paymentMethod = GetDocumentPaymentMethod(documentNbr, documentType);
             var arInvoice = new ARInvoice
             {
                 CustomerID = customerId,
                 PaymentMethodID = paymentMethod,
                 DocDesc = "ClickToPay Surcharge Invoice",
+                InvoiceNbr = paymentId,
                 DiscDate = DateTime.Now.AddDays(30),
                 DueDate = DateTime.Now.AddDays(30)
             };
             var inserted = arInvoiceEntry.CurrentDocument.Insert(arInvoice);
-            if (setup.Current.IsMultiCurrency == true)
+            if (inserted != null && setup.Current.IsMultiCurrency == true)
             {
                 inserted.CuryID = currency;
                 arInvoiceEntry.CurrentDocument.Update(inserted);
