@@ -34,8 +34,13 @@ namespace Zaldetia.ClickToPay.Api.Client.Example
             {
                 // QueryPayments<T>: the answer type is named, or the one with invoices.
                 var answerType = args.Length > 3
-                    ? typeof(BaseResponseViewModel).Assembly.GetTypes().Single(t => t.Name == args[3])
+                    ? (typeof(BaseResponseViewModel).Assembly.GetTypes().Where(t => t.Name == args[3]).ToArray() is { Length: 1 } named ? named[0] : null)
                     : typeof(QueryInvoicePaymentsResponseViewModel);
+                if (answerType == null)
+                {
+                    Console.Error.WriteLine("No single answer type named " + args[3]);
+                    return 1;
+                }
                 method = method.MakeGenericMethod(answerType);
             }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using Xunit;
@@ -18,8 +19,9 @@ namespace Tests.Library
     public class LibraryTests : IClassFixture<StandInFixture>
     {
         private readonly ClientApi _api;
+        private readonly int _port;
 
-        public LibraryTests(StandInFixture fixture) => _api = fixture.Client();
+        public LibraryTests(StandInFixture fixture) => (_api, _port) = (fixture.Client(), new Uri(fixture.Server.Url).Port);
 
         [Fact]
         public async Task L1_customers()
@@ -87,6 +89,14 @@ namespace Tests.Library
             Assert.True(open.IsEndOfSet);
             Assert.Equal(110m, open.Documents.Single(d => d.Number == "INV-L2").OutstandingBalance);
 
+            // The customer ID is optional when the email is given.
+            var byEmail = new CreateInvoiceRequestViewModel
+                { ApiKey = Key, CompanyId = Company, CustomerId = null, CustomerEmail = "ada@example.com", InvoiceId = "INV-L2E", Amount = 40m };
+            Assert.Equal(1, _api.CreateInvoice(byEmail).StatusClassCode);
+            await _api.UpdateInvoiceAsync(new UpdateInvoiceRequestViewModel
+                { ApiKey = Key, CompanyId = Company, CustomerId = null, CustomerEmail = "ada@example.com", InvoiceId = "INV-L2E", Amount = 45m });
+            Assert.Equal(45m, _api.QueryInvoice(new QueryInvoiceRequestViewModel { ApiKey = Key, CompanyId = Company, InvoiceId = "INV-L2E" }).OutstandingAmount);
+
             _api.DeleteInvoice(new DeleteInvoiceRequestViewModel { ApiKey = Key, CompanyId = Company, CustomerId = "501", InvoiceId = "INV-L2" });
             var deleted = _api.QueryInvoice(query);
             Assert.Equal(30003m, deleted.StatusCode);
@@ -135,6 +145,8 @@ namespace Tests.Library
             var payment = _api.QueryPayments<QueryInvoicePaymentsResponseViewModel>(request).Payments.Single();
             Assert.Equal("9002", payment.Id);
             Assert.Equal(60m, payment.Invoices.Single().RemainingBalance);
+            var anyCustomer = new QueryPaymentsRequestViewModel { ApiKey = Key, CompanyId = null, CustomerId = null, NotRetrievedOnly = true };
+            Assert.Contains(_api.QueryPayments<QueryInvoicePaymentsResponseViewModel>(anyCustomer).Payments, p => p.Id == "9002");
 
             _api.MarkPaymentRetrieved(new MarkPaymentRetrievedRequestViewModel { ApiKey = Key, Id = 9002 });
             Assert.Empty((await _api.QueryPaymentsAsync<QueryInvoicePaymentsResponseViewModel>(request)).Payments);
@@ -208,6 +220,18 @@ namespace Tests.Library
 
             Reported(Assert.Throws<ClientApiException>(() => offline.QueryCustomer(request)));
             Reported(await Assert.ThrowsAsync<ClientApiException>(() => offline.QueryCustomerAsync(request)));
+        }
+
+        [Fact]
+        public async Task Calls_leave_no_connection_open()
+        {
+            for (int i = 0; i < 5; i++)
+            {
+                _api.GetBinInformation(new CardBinRequestViewModel { Bin = "41111122" });
+                await _api.AreFeesEnabledAsync(new BaseRequestViewModel { ApiKey = Key });
+            }
+            Assert.DoesNotContain(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(),
+                c => c.RemoteEndPoint.Port == _port && c.State == TcpState.Established);
         }
 
         [Fact]

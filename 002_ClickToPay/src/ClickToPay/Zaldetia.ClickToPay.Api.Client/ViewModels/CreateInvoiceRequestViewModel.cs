@@ -43,7 +43,7 @@ namespace Zaldetia.ClickToPay.Api.Client.ViewModels
         public string CustomerId
         {
             get => _customerId;
-            set => _customerId = value.ToUpper();
+            set => _customerId = value?.ToUpper();
         }
         /// <summary>
         /// The 30-character alpha-numeric invoice identifier

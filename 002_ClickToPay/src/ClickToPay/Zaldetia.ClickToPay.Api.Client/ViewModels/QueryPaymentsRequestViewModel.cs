@@ -29,7 +29,7 @@ namespace Zaldetia.ClickToPay.Api.Client.ViewModels
         public string CompanyId
         {
             get => _companyId;
-            set => _companyId = value.ToUpper();
+            set => _companyId = value?.ToUpper();
         }
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace Zaldetia.ClickToPay.Api.Client.ViewModels
         public string CustomerId
         {
             get => _customerId;
-            set => _customerId = value.ToUpper();
+            set => _customerId = value?.ToUpper();
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace Zaldetia.ClickToPay.Api.Client.ViewModels
         public string CustomerId
         {
             get => _customerId;
-            set => _customerId = value.ToUpper();
+            set => _customerId = value?.ToUpper();
         }
         /// <summary>
         /// The new due date (optional)

@@ -50,7 +50,7 @@ namespace Zaldetia.ClickToPay.Api.Client
 		/// <returns>The response object, deserialized from the response JSON</returns>
 		private async Task<TResponse> QueryAsync<TRequest, TResponse>(string url, TRequest request)
 		{
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			string? rawRequest = null;
 			string? rawResponse = null;
 
@@ -61,7 +61,7 @@ namespace Zaldetia.ClickToPay.Api.Client
 				// to the CTP API. We do not set the ConfigureAwait(false)
 				// because the same HandleAndGetException is used.
 				rawRequest = JsonProvider.Serialize<TRequest>(request);
-				var response = await client.PostAsync(
+				using var response = await client.PostAsync(
 				                   Endpoint.TrimEnd('/') + "/" + url.TrimStart('/'),
 				                   new StringContent(rawRequest, Encoding.UTF8, "application/json")
 				               );
@@ -107,7 +107,7 @@ namespace Zaldetia.ClickToPay.Api.Client
 		{
 			// Create the http client and format the request and the
 			// variable to store the response.
-			var client = new HttpClient();
+			using var client = new HttpClient();
 			string? rawRequest = null;
 			HttpResponseMessage? response;
 			TResponse apiResponse;
@@ -135,7 +135,8 @@ namespace Zaldetia.ClickToPay.Api.Client
 
 			try
 			{
-				rawResponse = response.Content.ReadAsStringAsync().Result;
+				using (response)
+					rawResponse = response.Content.ReadAsStringAsync().Result;
 				apiResponse = JsonProvider.Deserialize<TResponse>(rawResponse);
 			}
 			catch (Exception err)
