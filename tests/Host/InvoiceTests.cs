@@ -77,6 +77,12 @@ namespace Tests.Host
                 Assert.True((bool)Row("AR-0701")["Released"]);
                 Assert.Contains(PXTrace.Lines, l => l.Contains("An Error Occured Trying To Send The Invoice AR-0701"));
             }
+            using (new Host(data: db => { db["CTPSetup"][0]["CtpApiKey"] = "wrong-key"; Set(db, "ARInvoice", "AR-0701", "UsrCTPKey", "K0701"); }))
+            {
+                Host.Press(Open<ARInvoiceEntry>("AR-0701"), "Release");
+
+                Assert.True((bool?)Row("AR-0701")["UsrCTPSyncNeeded"] == true);
+            }
         }
 
         [Fact]
@@ -113,6 +119,12 @@ namespace Tests.Host
 
             Assert.Equal("The Document Needs To Be Released Before It Can Be Synced", balanced.Message);
             Assert.Equal("DocType CRM is not supported with ClickToPay", credit.Message);
+
+            // A new invoice on hold is not sent under its placeholder number.
+            var graph = PXGraph.CreateInstance<ARInvoiceEntry>();
+            graph.Document.Insert(new ARInvoice { CustomerID = 1001, Hold = true });
+            Host.Press(graph, "CTPSyncClickToPayInvoice");
+            Assert.Equal("Item not found", Query(host, "<NEW>").ErrorMessage);
         }
 
         [Fact]
@@ -142,6 +154,12 @@ namespace Tests.Host
             Assert.Equal(new[] { 50m, 90m }, new[] { "AR-0002", "AR-0702" }.Select(n => Query(host, n).OutstandingAmount));
             Assert.Contains(PXTrace.Lines, l => l.Contains("Email sent for INV AR-0002"));
             Assert.Contains(PXTrace.Lines, l => l.Contains("printed for INV AR-0702"));
+
+            // A document that cannot be synced is still printed or emailed.
+            Host.Press(Open<ARInvoiceEntry>("CM-0701", "CRM"), "PrintInvoice");
+            Host.Press(Open<ARInvoiceEntry>("AR-0003"), "SendEmail");
+            Assert.Contains(PXTrace.Lines, l => l.Contains("printed for CRM CM-0701"));
+            Assert.Contains(PXTrace.Lines, l => l.Contains("Email sent for INV AR-0003"));
         }
 
         [Fact]
@@ -166,6 +184,17 @@ namespace Tests.Host
 
             Assert.True((bool)Row("AR-0701")["UsrCTPSyncNeeded"]);
             Assert.Equal("Item not found", Query(host, "AR-0701").ErrorMessage);
+        }
+
+        [Fact]
+        public void J11_when_the_server_cannot_be_reached_the_released_invoice_and_credit_memo_are_flagged()
+        {
+            using var host = new Host(data: db => db["CTPSetup"][0]["CtpUrl"] = "http://127.0.0.1:1/api/");
+
+            Host.Press(PXGraph.CreateInstance<ARDocumentRelease>(), "ProcessAll");
+
+            Assert.Equal(new bool?[] { true, true, true, true }, new[] { "AR-0701", "CM-0701" }
+                .SelectMany(n => new[] { (bool?)Row(n)["Released"], (bool?)Row(n)["UsrCTPSyncNeeded"] }));
         }
 
         [Fact]
@@ -207,6 +236,20 @@ namespace Tests.Host
             Assert.Equal(50m, (decimal)Host.Rows("ARTran").First(t => (string)t["RefNbr"] == "AR-0702")["CuryUnitPrice"]);
             Assert.False((bool)Row("AR-0702")["UsrCTPSyncNeeded"]);
             Assert.Equal(90m, Query(host, "AR-0702").OutstandingAmount);
+        }
+
+        [Fact]
+        public void J13_a_deleted_so_invoice_is_saved_without_error()
+        {
+            using var host = new Host();
+            var graph = PXGraph.CreateInstance<SOInvoiceEntry>();
+            graph.Document.Insert(new ARInvoice { CustomerID = 1002 });
+            graph.Actions.PressSave();
+            Assert.NotNull(Host.Row("ARInvoice", "RefNbr", "AR-0004"));
+
+            Host.Press(graph, "Delete");
+
+            Assert.Null(Host.Row("ARInvoice", "RefNbr", "AR-0004"));
         }
     }
 }

@@ -23,8 +23,8 @@ namespace JalleLia.Graphs
 		public virtual void Persist(System.Action baseMethod)
 		{
 			baseMethod();
-			var ext = Base.Document.Current.GetExtension<CTPARInvoiceExt>();
-			if (ext.UsrCTPSyncNeeded == true)
+			var ext = Base.Document.Current?.GetExtension<CTPARInvoiceExt>();
+			if (ext?.UsrCTPSyncNeeded == true)
 			{
 				ext.UsrCTPSyncNeeded = false;
 				Base.Actions["cTPSyncClickToPayInvoice"].Press();

@@ -92,7 +92,7 @@ namespace JalleLia.Document.Wrappers
                 return new CtpContactName { FirstName = s.First(), LastName = "" };
 
             var name = new CtpContactName { LastName = s.Last() };
-            name.FirstName = fullName.Replace(name.LastName, " ").Trim();
+            name.FirstName = fullName.Substring(0, fullName.Length - name.LastName.Length).Trim();
             return name;
         }
 

@@ -300,9 +300,8 @@ namespace PX.Objects.AR
                 {
                     PXTrace.WriteError(e);
                     PXTrace.WriteWarning("An Error Occured Trying To Send The Invoice {0} To The ClickToPay Server ", doc?.RefNbr);
-                    ARInvoice invoiceNoNRefNbr = PXSelect<ARInvoice, Where<ARInvoice.refNbr, Equal<Required<ARInvoice.refNbr>>>>.Select(Base, doc.RefNbr);
-                    var invoiceExtNoRNbr = invoiceNoNRefNbr.GetExtension<CTPARInvoiceExt>();
-                    invoiceExtNoRNbr.UsrCTPSyncNeeded = true;
+                    ARInvoice invoiceNoNRefNbr = PXSelect<ARInvoice, Where<ARInvoice.docType, Equal<Required<ARInvoice.docType>>, And<ARInvoice.refNbr, Equal<Required<ARInvoice.refNbr>>>>>.Select(Base, doc.DocType, doc.RefNbr);
+                    SetCtpSyncIssueFlag(invoiceNoNRefNbr, true);
                 }
             }
         }
@@ -335,8 +334,11 @@ namespace PX.Objects.AR
                     graphExt.Base.Document.Current = invoice;
                     graphExt.SendNotificationToClickToPayToAdjustBalance(invoice, invoiceExt);
                 }
-                catch
+                catch (Exception e)
                 {
+                    PXTrace.WriteError(e);
+                    PXDatabase.Update<ARInvoice>(new PXDataFieldAssign<CTPARInvoiceExt.usrCTPSyncNeeded>(true),
+                        new PXDataFieldRestrict<ARInvoice.docType>(invoice.DocType), new PXDataFieldRestrict<ARInvoice.refNbr>(invoice.RefNbr));
                 }
             }
         }
@@ -527,7 +529,7 @@ namespace PX.Objects.AR
                 {
                     invoiceExt.UsrCTPKey = response.ClickToPayLinkCode;
                     invoiceExt.UsrCTPUrl = BuildCtpUrl(invoiceExt.UsrCTPKey);
-                    Base.CurrentDocument.Cache.Update(invoiceExt);
+                    Base.CurrentDocument.Cache.Update(invoice);
                     Base.Actions.PressSave();
                 }
                 else
@@ -566,8 +568,8 @@ namespace PX.Objects.AR
         private bool IsNewInvoice(string refNbr)
         {
             Numbering numbering = SelectFrom<Numbering>
-                .Where<Numbering.numberingID.IsEqual<SOOrderType.invoiceNumberingID.FromCurrent>
-                    .And<Numbering.userNumbering.IsEqual<boolFalse>>>.View.Select(Base);
+                .Where<Numbering.numberingID.IsEqual<@P.AsString>
+                    .And<Numbering.userNumbering.IsEqual<boolFalse>>>.View.Select(Base, "ARINVOICE");
 
             return refNbr?.Trim() == numbering?.NewSymbol?.Trim();
         }
@@ -637,7 +639,7 @@ namespace PX.Objects.AR
         private static ARInvoice CastBalancedARDocumentToARInvoice(ARRegister ardoc)
         {
             ARInvoiceEntry graph = PXGraph.CreateInstance<ARInvoiceEntry>();
-            ARInvoice invoice = PXSelect<ARInvoice, Where<ARInvoice.refNbr, Equal<Required<ARInvoice.refNbr>>>>.Select(graph, ardoc.RefNbr);
+            ARInvoice invoice = PXSelect<ARInvoice, Where<ARInvoice.docType, Equal<Required<ARInvoice.docType>>, And<ARInvoice.refNbr, Equal<Required<ARInvoice.refNbr>>>>>.Select(graph, ardoc.DocType, ardoc.RefNbr);
             return invoice;
         }
 
@@ -705,7 +707,7 @@ namespace PX.Objects.AR
             ARInvoice invoice = e.Row;
             if (invoice is null) return;
 
-            if (e.OldValue is null || e.OldValue == e.NewValue) return;
+            if (e.OldValue is null || Equals(e.OldValue, e.NewValue)) return;
 
             var invoiceExt = invoice.GetExtension<CTPARInvoiceExt>();
             invoiceExt.UsrCTPIsCurrencyChanged = true;
@@ -798,13 +800,16 @@ namespace PX.Objects.AR
                 graph.Document.Cache.Update(invoice);
                 graph.Persist();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                PXTrace.WriteError(e);
                 if(invoice is null)
                     return;
 
                 var invoiceExt = invoice.GetExtension<CTPARInvoiceExt>();
                 invoiceExt.UsrCTPSyncNeeded = true;
+                PXDatabase.Update<ARInvoice>(new PXDataFieldAssign<CTPARInvoiceExt.usrCTPSyncNeeded>(true),
+                    new PXDataFieldRestrict<ARInvoice.docType>(invoice.DocType), new PXDataFieldRestrict<ARInvoice.refNbr>(invoice.RefNbr));
             }
         }
 
@@ -813,7 +818,15 @@ namespace PX.Objects.AR
         [PXOverride]
         public virtual IEnumerable SendEmail(PXAdapter adapter, Func<PXAdapter, IEnumerable> func)
         {
-            CTPSyncClickToPayInvoice.Press();
+            try
+            {
+                CTPSyncClickToPayInvoice.Press();
+            }
+            catch (Exception e)
+            {
+                PXTrace.WriteError(e);
+                SetCtpSyncIssueFlag(Base.Document.Current, true);
+            }
             return func?.Invoke(adapter);
         }
 
@@ -821,7 +834,15 @@ namespace PX.Objects.AR
         public virtual IEnumerable PrintInvoice(PXAdapter adapter, string reportID,
             Func<PXAdapter, string, IEnumerable> func)
         {
-            CTPSyncClickToPayInvoice.Press();
+            try
+            {
+                CTPSyncClickToPayInvoice.Press();
+            }
+            catch (Exception e)
+            {
+                PXTrace.WriteError(e);
+                SetCtpSyncIssueFlag(Base.Document.Current, true);
+            }
             return func?.Invoke(adapter, reportID);
         }
         #endregion
