@@ -825,7 +825,6 @@ namespace PX.Objects.AR
             catch (Exception e)
             {
                 PXTrace.WriteError(e);
-                SetCtpSyncIssueFlag(Base.Document.Current, true);
             }
             return func?.Invoke(adapter);
         }
@@ -841,7 +840,6 @@ namespace PX.Objects.AR
             catch (Exception e)
             {
                 PXTrace.WriteError(e);
-                SetCtpSyncIssueFlag(Base.Document.Current, true);
             }
             return func?.Invoke(adapter, reportID);
         }
