@@ -44,6 +44,13 @@ namespace Tests.Host
             foreach (var row in db[dac]) row["UsrCTPSyncNeeded"] = flags.TryGetValue((string)row[key], out var f) && f;
         };
 
+        /// <summary>A released invoice of the opted-in customer in euros: 20 EUR open, 22 in the base currency.</summary>
+        private static JObject EuroInvoice(string refNbr) => new JObject
+        {
+            ["DocType"] = "INV", ["RefNbr"] = refNbr, ["OrigModule"] = "AR", ["CustomerID"] = 1001, ["DocDate"] = "2024-05-06", ["Status"] = "N",
+            ["Released"] = true, ["OpenDoc"] = true, ["CuryID"] = "EUR", ["CuryOrigDocAmt"] = 20.0, ["CuryDocBal"] = 20.0, ["DocBal"] = 22.0,
+        };
+
         private static JObject NewOrder(string nbr, string status) => new JObject
         {
             ["OrderType"] = "SO", ["OrderNbr"] = nbr, ["CustomerID"] = 1001, ["OrderDate"] = "2024-05-05", ["Status"] = status,
@@ -55,7 +62,7 @@ namespace Tests.Host
         {
             using var host = new Host(db =>
             {
-                Data("ARInvoice", "RefNbr", new Dictionary<string, bool>())(db);
+                Data("ARInvoice", "RefNbr", new Dictionary<string, bool>(), EuroInvoice("AR-0905"))(db);
                 db["CTPTrialBalanceDocument"] = new JArray(new JObject { ["Guid"] = "tb-old", ["Number"] = "AR-0000", ["DocumentType"] = "I" });
             });
             Invoice(host, "AR-0001", 100m); // 40 at ClickToPay: the seeded portal payment of 60
@@ -70,6 +77,7 @@ namespace Tests.Host
             Assert.Equal("40 False False False", trial["AR-0001"]);
             Assert.Equal("0 True False False", trial["AR-0099"]);
             Assert.Equal("50 False False True", trial["AR-0002"]); // open, opted-in customer, not at ClickToPay
+            Assert.Equal("20 False False True", trial["AR-0905"]); // its balance in its own currency
             Assert.False(trial.ContainsKey("AR-0003")); // opted-out customer
             Assert.False(trial.ContainsKey("AR-0000")); // refilled
             Assert.Equal(0m, InvoiceBalance(host, "AR-0099"));
@@ -77,6 +85,24 @@ namespace Tests.Host
             Assert.True(Flag("ARInvoice", "RefNbr", "AR-0001")); // 40 at ClickToPay, 100 here
             Assert.True(Flag("ARInvoice", "RefNbr", "AR-0002"));
             Assert.False(Flag("ARInvoice", "RefNbr", "AR-0003"));
+        }
+
+        [Fact]
+        public void J9_find_sync_issues_reads_amounts_and_dates_alike_under_a_comma_decimal_culture()
+        {
+            using var host = new Host(Data("ARInvoice", "RefNbr", new Dictionary<string, bool>()));
+            Invoice(host, "AR-0001", 100.5m); // 40.5 at ClickToPay
+            var updated = (System.DateTime)host.Post("invoices/query", new JObject { ["companyId"] = "2", ["customerId"] = "1001", ["invoiceId"] = "AR-0001" })["lastUpdated"];
+            var graph = PXGraph.CreateInstance<CTPInvoiceSync>();
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { Host.Press(graph, "FindSyncIssues"); }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+
+            var row = Host.Row("CTPTrialBalanceDocument", "Number", "AR-0001");
+            Assert.Equal(100.5m, (decimal)row["Amount"]);
+            Assert.Equal(40.5m, (decimal)row["OutstandingBalance"]);
+            Assert.Equal(updated.ToString("s"), ((System.DateTime)row["LastUpdated"]).ToString("s"));
         }
 
         [Fact]
@@ -104,8 +130,9 @@ namespace Tests.Host
         [Fact]
         public void J9_process_find_decides_each_invoice_flag_from_opt_in_and_clicktopay_amount()
         {
-            using var host = new Host(Data("ARInvoice", "RefNbr", new Dictionary<string, bool> { ["AR-0002"] = true, ["AR-0003"] = true }));
+            using var host = new Host(Data("ARInvoice", "RefNbr", new Dictionary<string, bool> { ["AR-0002"] = true, ["AR-0003"] = true }, EuroInvoice("AR-0905")));
             Invoice(host, "AR-0001", 100m); // 40 at ClickToPay
+            Invoice(host, "AR-0905", 20m); // its 20 EUR
             var graph = PXGraph.CreateInstance<CTPInvoiceSync>();
             graph.Filter.Current.SyncAction = CTPSyncAction.FindSync;
 
@@ -115,9 +142,11 @@ namespace Tests.Host
             Assert.Equal("RowInfo Sync status changed", messages["AR-0001"]);
             Assert.Equal("RowInfo No Change in Sync status", messages["AR-0002"]); // 50 here, none at ClickToPay
             Assert.Equal("RowInfo Sync status changed", messages["AR-0003"]); // opted-out customer
+            Assert.Equal("RowInfo No Change in Sync status", messages["AR-0905"]); // 20 EUR at ClickToPay and here
             Assert.True(Flag("ARInvoice", "RefNbr", "AR-0001"));
             Assert.True(Flag("ARInvoice", "RefNbr", "AR-0002"));
             Assert.False(Flag("ARInvoice", "RefNbr", "AR-0003"));
+            Assert.False(Flag("ARInvoice", "RefNbr", "AR-0905"));
         }
 
         [Fact]
@@ -159,14 +188,19 @@ namespace Tests.Host
         [Fact]
         public void J10_process_find_lists_open_held_and_clicktopay_open_orders_and_stores_their_flags()
         {
+            var euro = NewOrder("SO-0905", SOOrderStatus.Open);
+            euro["CuryID"] = "EUR";
+            euro["CuryDocBal"] = 10.0;
+            euro["DocBal"] = 11.0; // in the base currency
             using var host = new Host(db =>
             {
-                Data("SOOrder", "OrderNbr", new Dictionary<string, bool>(), NewOrder("SO-0903", SOOrderStatus.Completed), NewOrder("SO-0904", SOOrderStatus.Hold))(db);
+                Data("SOOrder", "OrderNbr", new Dictionary<string, bool>(), NewOrder("SO-0903", SOOrderStatus.Completed), NewOrder("SO-0904", SOOrderStatus.Hold), euro)(db);
                 db["SOOrder"].First(o => (string)o["OrderNbr"] == "SO-0001")["Status"] = SOOrderStatus.Completed;
                 db["CTPTrialBalanceDocument"] = new JArray(new JObject { ["Guid"] = "tb-1", ["Number"] = "SO-0001", ["DocumentType"] = "S", ["OutstandingBalance"] = 100.0 });
             });
             string guid = Order(host, "SO-0001", 100m); // completed here, still open at ClickToPay
             PXDatabase.Update<SOOrder>(new PXDataFieldAssign<CTPSOOrderExt.usrCTPSOGuid>(guid), new PXDataFieldRestrict<SOOrder.orderNbr>("SO-0001"));
+            PXDatabase.Update<SOOrder>(new PXDataFieldAssign<CTPSOOrderExt.usrCTPSOGuid>(Order(host, "SO-0905", 10m)), new PXDataFieldRestrict<SOOrder.orderNbr>("SO-0905"));
             var graph = PXGraph.CreateInstance<CTPSalesOrderSync>();
             graph.Filter.Current.SyncAction = CTPSyncAction.FindSync;
 
@@ -177,7 +211,9 @@ namespace Tests.Host
             Assert.Equal("RowInfo Sync status changed", messages["SO-0001"]); // 100 at ClickToPay, 150 here
             Assert.Equal("RowInfo No Change in Sync status", messages["SO-0002"]); // never sent; customer does not sync orders
             Assert.Equal("RowInfo No Change in Sync status", messages["SO-0904"]); // held
+            Assert.Equal("RowInfo No Change in Sync status", messages["SO-0905"]); // 10 EUR at ClickToPay and here
             Assert.True(Flag("SOOrder", "OrderNbr", "SO-0001"));
+            Assert.False(Flag("SOOrder", "OrderNbr", "SO-0905"));
         }
     }
 }

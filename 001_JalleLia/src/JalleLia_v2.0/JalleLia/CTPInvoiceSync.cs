@@ -86,7 +86,7 @@ namespace JalleLia
                 tbGraph.FlagInvoicesOfNewlyOptedCustomersForSync();
                 tbGraph.Persist();
             });
-            PXLongOperation.WaitCompletion(tbGraph.UID);
+            PXLongOperation.WaitCompletion(UID);
             return adapter.Get();
         }
         #endregion
@@ -215,7 +215,7 @@ namespace JalleLia
                 if (!customerIsOptedIn && amtAtClickToPay == 0)
                     return false;
 
-                return customerIsOptedIn && amtAtClickToPay != arInvoice.DocBal.GetValueOrDefault();
+                return customerIsOptedIn && amtAtClickToPay != arInvoice.CuryDocBal.GetValueOrDefault();
             }
 
             bool IsClickToPayInvoiceFound()

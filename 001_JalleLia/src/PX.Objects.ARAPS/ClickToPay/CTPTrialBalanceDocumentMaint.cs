@@ -90,7 +90,7 @@ namespace JalleLia
                         LastUpdated = invoice.LastModifiedDateTime,
                         LineItems = invoice.LineCntr,
                         Number = invoice.RefNbr,
-                        OutstandingBalance = decimal.Parse(invoice.DocBal.ToString()),
+                        OutstandingBalance = decimal.Parse(invoice.CuryDocBal.ToString()),
                         Amount = decimal.Parse(invoice.CuryOrigDocAmt.ToString()),
                         CtpCompanyId = PXInstanceHelper.CurrentCompany.ToString(),
                         CtpCustomerId = invoice.CustomerID.ToString(),

@@ -129,14 +129,14 @@ namespace JalleLia
 				tbGraph.Persist();
 			});
 
-			PXLongOperation.WaitCompletion(tbGraph.UID);
+			PXLongOperation.WaitCompletion(UID);
 			return adapter.Get();
 		}
 
 		protected virtual void _(Events.RowSelected<SyncSalesOrderFilter> e)
 		{
 			var filter = Filter.Current;
-			SalesOrders.OrderByNew<OrderBy<Desc<ARInvoice.docDate>>>();
+			SalesOrders.OrderByNew<OrderBy<Desc<SOOrder.orderDate>>>();
 
 			SalesOrders.SetProcessDelegate(
 				list => ProcessSalesOrders(e.Cache, filter, list)
@@ -299,7 +299,7 @@ namespace JalleLia
 				//SOB here will sync so it needs to be fixed if imbalanced
 				//The ctp balance will be zero if it doesnt sync for some reason like it was already synced
 				//IN CTP but has been deleted there - in that case its out of sync
-				decimal acumaticaBalance = soOrder.DocBal.GetValueOrDefault();
+				decimal acumaticaBalance = soOrder.CuryDocBal.GetValueOrDefault();
 				return SoBehaviorNoSync() == false && ctpBalance != acumaticaBalance;
 			}
 		}
