@@ -1,194 +1,189 @@
 using System;
+using PX.Data.ReferentialIntegrity.Attributes;
+using PX.Data;
+using PX.Data.BQL;
+using PX.Data.BQL.Fluent;
+using PX.Objects.AR;
+using PX.Objects.CM;
+using PX.Common;
+using PX.Objects.CA;
 using System.Collections.Generic;
-
+using PX.Objects.CM.Extensions;
+using PX.Objects.IN;
+using PX.Objects.AR.CCPaymentProcessing;
+using PX.Objects.AR.CCPaymentProcessing.Common;
+using PX.Objects.AR.CCPaymentProcessing.Helpers.Common;
 namespace JalleLia
 {
-    public class CtpTrialBalanceDocument
+    [Serializable]
+    [PXPrimaryGraph(typeof(CTPTrialBalanceDocumentMaint))]
+    [PXCacheName("ClickToPay Trial Balance Document")]
+    public class CTPTrialBalanceDocument : IBqlTable
     {
-        public double Amount { get; set; }
-        public string CompanyId { get; set; }
-        public string CustomerId { get; set; }
-        public string Guid { get; set; }
-        public object LastPaymentDate { get; set; }
-        public System.DateTime LastUpdated { get; set; }
-        public int LineItems { get; set; }
-        public string Number { get; set; }
-        public double OutstandingBalance { get; set; }
-    }
-
-    public class CtpTrialBalanceFilters
-    {
-        public string Parameter { get; set; }
-        public bool IsSpecified { get; set; }
-        public string Operation { get; set; }
-        public string ReferenceValue { get; set; }
-    }
-
-    public class CtpTrialBalanceInvReponse
-    {
-        public List<CtpTrialBalanceDocument> Documents { get; set; }
-        public dynamic ClickToPayLinkCode { get; set; }
-        public dynamic Guid { get; set; }
-        public dynamic ErrorMessage { get; set; }
-        public int StatusClassCode { get; set; }
-        public double StatusCode { get; set; }
-        public dynamic ExceptionId { get; set; }
-    }
-
-    public class CtpTrialBalanceRequest
-    {
-        public string ApiKey { get; set; }
-        public int BlockNumber { get; set; }
-        public List<CtpTrialBalanceFilters> Filters { get; set; }
-    }
-
-    public class CtpTrialBalanceResponse
-    {
-        public List<CtpTrialBalanceDocument> Documents { get; set; }
-        public int BlockNumber { get; set; }
-        public bool IsEndOfSet { get; set; }
-        public int NumItemsPerBlock { get; set; }
-        public dynamic ErrorMessage { get; set; }
-        public int StatusClassCode { get; set; }
-        public double StatusCode { get; set; }
-        public dynamic ExceptionId { get; set; }
-    }
-
-    public class TrialBalanceGetter
-    {
-        private CTPSetup CTPSetup { get; }
-        private string CompanyId { get; }
-
-        public TrialBalanceGetter(CTPSetup cTPSetup, string companyId)
+        public static bool IsActive() => JalleLia.CTPActivation.IsActivated;
+        #region PK
+        public class PK : PrimaryKeyOf<CTPTrialBalanceDocument>.By<guid>
         {
-            CTPSetup = cTPSetup ?? throw new System.Exception("A null CTP setup option was not provided in TrialBalanceGetter Constructor");
-            if (string.IsNullOrEmpty(companyId)) throw new System.Exception("A company ID was not provided to the TrialBalanceGetter constructor");
-            if (string.IsNullOrEmpty(CTPSetup.CtpApiKey)) throw new System.Exception("ApplicationId Key was not provided");
-            if (string.IsNullOrEmpty(CTPSetup.CtpUrl)) throw new System.Exception("CtpUrl was not provided");
-
-            CompanyId = companyId;
+            public static CTPTrialBalanceDocument Find(PXGraph graph, string guid) => FindBy(graph, guid);
         }
+        #endregion
 
-        public List<CTPTrialBalanceDocument> TransformCtpTrialBalanceResults(CtpTrialBalanceResponse ctpTrialBalanceResults, CtpTrialBalanceType type, PX.Objects.SO.SOOrderEntry soGraph = null)
+        #region Guid
+        [PXDBString(36, IsKey = true)]
+        [PXUIField(DisplayName = "Guid")]
+        public virtual string Guid { get; set; }
+        public abstract class guid : PX.Data.BQL.BqlType<IBqlString, string>.Field<guid>
         {
-            List<CTPTrialBalanceDocument> results = new List<CTPTrialBalanceDocument>();
-
-            foreach (CtpTrialBalanceDocument d in ctpTrialBalanceResults.Documents)
-            {
-                bool removeInvoice = false;
-                DateTime.TryParse(d.LastPaymentDate?.ToString(), out DateTime outDate);
-                DateTime dt = default;
-                DateTime? paymentDate = outDate;
-                if (paymentDate == dt) paymentDate = null;
-
-                // if invoice then ensure document is still open
-                if (type == CtpTrialBalanceType.Invoice)
-                {
-                    var invoiceRecord = CTPTrialBalanceDocumentMaint.CheckInvoicesInAcumatica(d.Number);
-                    if (invoiceRecord.Count == 0) // if no open invoice records with that number then remove from CTP
-                    {
-                        removeInvoice = true;
-                    }
-                }
-
-                CTPTrialBalanceDocument ti = new CTPTrialBalanceDocument
-                {
-                    Guid = d.Guid,
-                    LastPaymentDate = paymentDate,
-                    LastUpdated = DateTime.Parse(d.LastUpdated.ToString(System.Globalization.CultureInfo.InvariantCulture), System.Globalization.CultureInfo.InvariantCulture),
-                    LineItems = d.LineItems,
-                    Number = d.Number,
-                    OutstandingBalance = decimal.Parse(d.OutstandingBalance.ToString(System.Globalization.CultureInfo.InvariantCulture), System.Globalization.CultureInfo.InvariantCulture),
-                    Amount = decimal.Parse(d.Amount.ToString(System.Globalization.CultureInfo.InvariantCulture), System.Globalization.CultureInfo.InvariantCulture),
-                    CtpCompanyId = CompanyId,
-                    CtpCustomerId = d.CustomerId,
-                    RemoveInvoices = removeInvoice,
-                    RemoveSO = type == CtpTrialBalanceType.SalesOrder 
-                               && !CTPTrialBalanceDocumentMaint.CheckSalesOrdersExistsInAcumatica(soGraph, d.Number),
-                    DocumentType = type == CtpTrialBalanceType.Invoice ? "I" : "S"
-                };
-
-                results.Add(ti);
-
-            }
-
-            return results;
-
         }
+        #endregion
 
-        public CtpTrialBalanceResponse GetTrialBalance(int blockNumber, CtpTrialBalanceType trialBalanceType)
+        #region CtpCompanyId
+        [PXDBString(50)]
+        [PXUIField(DisplayName = "Company Id")]
+        public virtual string CtpCompanyId { get; set; }
+        public abstract class ctpCompanyId : PX.Data.BQL.BqlType<IBqlString, string>.Field<ctpCompanyId>
         {
-            var path = trialBalanceType == CtpTrialBalanceType.Invoice ? "/invoices/list" : "/so/list";
-
-            var client = new RestSharp.RestClient(CTPSetup.CtpUrl + path)
-            {
-                Timeout = -1
-            };
-
-            var request = new RestSharp.RestRequest(RestSharp.Method.POST);
-
-            request.AddHeader("Content-Type", "application/json");
-
-            // Filter for open invoices
-            CtpTrialBalanceFilters filter1 = new CtpTrialBalanceFilters
-            {
-                IsSpecified = true,
-                Parameter = "outstandingBalance",
-                Operation = "greaterThan",
-                ReferenceValue = "0.00"
-            };
-
-            List<CtpTrialBalanceFilters> myFilters = new List<CtpTrialBalanceFilters> { filter1 };
-
-            CtpTrialBalanceRequest invRequest = new CtpTrialBalanceRequest
-            {
-                ApiKey = CTPSetup.CtpApiKey,
-                BlockNumber = blockNumber,
-                Filters = myFilters
-            };
-
-            var jsonBodyString = Newtonsoft.Json.JsonConvert.SerializeObject(invRequest, Newtonsoft.Json.Formatting.Indented);
-
-            request.AddParameter("application/json", jsonBodyString, RestSharp.ParameterType.RequestBody);
-
-            var response = client.Execute(request);
-
-            CtpTrialBalanceResponse invResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<CtpTrialBalanceResponse>(response.Content);
-
-            return invResponse;
         }
-
-        public CtpTrialBalanceInvReponse RemoveCTPInvoice(string companyId, string customerId, string invoiceId, CtpTrialBalanceType trialBalanceType)
+        #endregion
+        #region CtpCustomerId
+        [PXDBString(50)]
+        [PXUIField(DisplayName = "Customer Id")]
+        public virtual string CtpCustomerId { get; set; }
+        public abstract class ctpCustomerId : PX.Data.BQL.BqlType<IBqlString, string>.Field<ctpCustomerId>
         {
-            var client = new RestSharp.RestClient(CTPSetup.CtpUrl + (trialBalanceType == CtpTrialBalanceType.SalesOrder ? "/so/update" : $"/invoices/update"))
-            {
-                Timeout = -1
-            };
-
-            var request = new RestSharp.RestRequest(RestSharp.Method.POST);
-
-            request.AddHeader("Content-Type", "application/json");
-
-            // Set Amount to Zero
-            JalleLia.CtpTrialBalanceInv invRequest = new JalleLia.CtpTrialBalanceInv
-            {
-                APIKey = CTPSetup.CtpApiKey,
-                CompanyId = companyId,
-                CustomerId = customerId,
-                InvoiceId = invoiceId,
-                OutstandingBalance = 0.00 // Set it to zero to effectively move it to payment
-            };
-
-            var jsonBodyString = trialBalanceType == CtpTrialBalanceType.SalesOrder // an order is found by its number and zeroed in its order part
-                ? Newtonsoft.Json.JsonConvert.SerializeObject(new { invRequest.APIKey, invRequest.CompanyId, PlatformDocumentId = invoiceId, Order = new { invRequest.OutstandingBalance } })
-                : Newtonsoft.Json.JsonConvert.SerializeObject(invRequest);
-            request.AddParameter("application/json", jsonBodyString, RestSharp.ParameterType.RequestBody);
-
-            var response = client.Execute(request);
-
-            CtpTrialBalanceInvReponse invResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<CtpTrialBalanceInvReponse>(response.Content);
-
-            return invResponse;
         }
+        #endregion
+        #region LastPaymentDate
+        [PXDBDate]
+        [PXUIField(DisplayName = "Last Payment Date")]
+        public virtual DateTime? LastPaymentDate { get; set; }
+        public abstract class lastPaymentDate : PX.Data.BQL.BqlType<IBqlDateTime, DateTime>.Field<lastPaymentDate>
+        {
+        }
+        #endregion
+        #region LastUpdated
+        [PXDBDate]
+        [PXUIField(DisplayName = "Last Updated")]
+        public virtual DateTime? LastUpdated { get; set; }
+        public abstract class lastUpdated : PX.Data.BQL.BqlType<IBqlDateTime, DateTime>.Field<lastUpdated>
+        {
+        }
+        #endregion
+        #region LineItems
+        [PXDBInt]
+        [PXUIField(DisplayName = "Line Items")]
+        public virtual int? LineItems { get; set; }
+        public abstract class lineItems : PX.Data.BQL.BqlType<IBqlInt, int>.Field<lineItems>
+        {
+        }
+        #endregion
+        #region Number
+        [PXDBString(50)]
+        [PXUIField(DisplayName = "Number")]
+        public virtual string Number { get; set; }
+        public abstract class number : PX.Data.BQL.BqlType<IBqlString, string>.Field<number>
+        {
+        }
+        #endregion
+        #region Amount
+        [PXDBDecimal()]
+        [PXUIField(DisplayName = "Amount")]
+        public virtual decimal? Amount { get; set; }
+        public abstract class amount : PX.Data.BQL.BqlType<IBqlDecimal, decimal>.Field<amount>
+        {
+        }
+        #endregion
+        #region OutstandingBalance
+        [PXDBDecimal()]
+        [PXUIField(DisplayName = "Outstanding Balance")]
+        public virtual decimal? OutstandingBalance { get; set; }
+        public abstract class outstandingBalance : PX.Data.BQL.BqlType<IBqlDecimal, decimal>.Field<outstandingBalance>
+        {
+        }
+        #endregion
+        #region DocumentType
+        [PXDBString(1, IsUnicode = true)]
+        [PXUIField(DisplayName = "Document Type")]
+        [CTPTrialBalanceDocumentType.List]
+        public virtual string DocumentType { get; set; }
+        public abstract class documentType : PX.Data.BQL.BqlType<IBqlString, string>.Field<documentType>
+        {
+        }
+        #endregion
+        #region CreatedByID
+        [PXDBCreatedByID()]
+        public virtual Guid? CreatedByID { get; set; }
+        public abstract class createdByID : PX.Data.BQL.BqlType<IBqlGuid, System.Guid>.Field<createdByID>
+        {
+        }
+        #endregion
+        #region LastModifiedByID
+        [PXDBLastModifiedByID()]
+        public virtual Guid? LastModifiedByID { get; set; }
+        public abstract class lastModifiedByID : PX.Data.BQL.BqlType<IBqlGuid, System.Guid>.Field<lastModifiedByID>
+        {
+        }
+        #endregion
+        #region CreatedByScreenID
+        [PXDBCreatedByScreenID()]
+        public virtual string CreatedByScreenID { get; set; }
+        public abstract class createdByScreenID : PX.Data.BQL.BqlType<IBqlString, string>.Field<createdByScreenID>
+        {
+        }
+        #endregion
+        #region LastModifiedByScreenID
+        [PXDBLastModifiedByScreenID()]
+        public virtual string LastModifiedByScreenID { get; set; }
+        public abstract class lastModifiedByScreenID : PX.Data.BQL.BqlType<IBqlString, string>.Field<lastModifiedByScreenID>
+        {
+        }
+        #endregion
+        #region CreatedDateTime
+        [PXDBCreatedDateTime(DisplayMask = "g", InputMask = "g")]
+        [PXUIField(DisplayName = "Created Date Time")]
+        public virtual DateTime? CreatedDateTime { get; set; }
+        public abstract class createdDateTime : PX.Data.BQL.BqlType<IBqlDateTime, DateTime>.Field<createdDateTime>
+        {
+        }
+        #endregion
+        #region LastModifiedDateTime
+        [PXDBLastModifiedDateTime(DisplayMask = "g", InputMask = "g")]
+        [PXUIField(DisplayName = "Created Date Time")]
+        public virtual DateTime? LastModifiedDateTime { get; set; }
+        public abstract class lastModifiedDateTime : PX.Data.BQL.BqlType<IBqlDateTime, DateTime>.Field<lastModifiedDateTime>
+        {
+        }
+        #endregion
+        #region Tstamp
+        [PXDBTimestamp()]
+        public virtual byte[] tstamp { get; set; }
+        public abstract class Tstamp : PX.Data.BQL.BqlType<IBqlByteArray, byte[]>.Field<Tstamp>
+        {
+        }
+        #endregion
+        #region RemoveInvoices
+        [PXDBBool()]
+        [PXDefault(false, PersistingCheck = PXPersistingCheck.Nothing)]
+        [PXUIField(DisplayName = "RemoveInvoices")]
+        public virtual bool? RemoveInvoices { get; set; }
+        public abstract class removeInvoices : PX.Data.BQL.BqlType<IBqlBool, bool>.Field<removeInvoices> { }
+
+        #endregion
+        #region RemoveSO
+        [PXDBBool()]
+        [PXDefault(false, PersistingCheck = PXPersistingCheck.Nothing)]
+        [PXUIField(DisplayName = "RemoveSO")]
+        public virtual bool? RemoveSO { get; set; }
+        public abstract class removeSO : PX.Data.BQL.BqlType<IBqlBool, bool>.Field<removeSO> { }
+
+        #endregion
+        #region SyncNeeded
+        [PXDBBool()]
+        [PXDefault(false, PersistingCheck = PXPersistingCheck.Nothing)]
+        [PXUIField(DisplayName = "SyncNeeded")]
+        public virtual bool? SyncNeeded { get; set; }
+        public abstract class syncNeeded : PX.Data.BQL.BqlType<IBqlBool, bool>.Field<syncNeeded> { }
+
+        #endregion
     }
 }
