@@ -1,5 +1,4 @@
 using Zaldetia.ClickToPay.Api.Client.ViewModels;
-using Zaldetia.ClickToPay.Api.Client.Constants;
 
 namespace JalleLia
 {

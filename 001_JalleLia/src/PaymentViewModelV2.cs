@@ -1,6 +1,3 @@
-using Zaldetia.ClickToPay.Api.Client.Constants;
-using Zaldetia.ClickToPay.Api.Client.Enums;
-using Zaldetia.ClickToPay.Api.Client.Infrastructure.Converters;
 using Zaldetia.ClickToPay.Api.Client.ViewModels;
 using Newtonsoft.Json;
 
