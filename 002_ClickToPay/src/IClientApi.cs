@@ -6,7 +6,6 @@ using Zaldetia.ClickToPay.Api.Client.ViewModels.CardBins;
 using System;
 using System.Threading.Tasks;
 
-// ReSharper disable once CheckNamespace
 namespace Zaldetia.ClickToPay.Api.Client
 {
     public interface IClientApi

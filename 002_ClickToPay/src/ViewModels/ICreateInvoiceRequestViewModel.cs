@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Zaldetia.ClickToPay.Api.Client.Abstractions;
 
 namespace Zaldetia.ClickToPay.Api.Client.ViewModels
 {

@@ -1,4 +1,3 @@
-using Zaldetia.ClickToPay.Api.Client.Abstractions;
 using System.Xml.Serialization;
 
 namespace Zaldetia.ClickToPay.Api.Client.ViewModels.SalesOrders

@@ -1,4 +1,3 @@
-using Zaldetia.ClickToPay.Api.Client.Abstractions;
 
 namespace Zaldetia.ClickToPay.Api.Client.ViewModels.Shipments
 {
