@@ -10,7 +10,6 @@ namespace Zaldetia.ClickToPay.Api.Client.ViewModels
     public class DeleteFeeRequestViewModel : BaseRequestViewModel
     {
         private string _companyId;
-        private string _paymentType;
         /// <summary>
         /// The 4-character alpha-numeric code of the company
         /// </summary>
@@ -22,6 +21,6 @@ namespace Zaldetia.ClickToPay.Api.Client.ViewModels
         /// <summary>
         /// The SleMANAGER PscCore.Constants.EasyPayPaymentType flags to remove fees for
         /// </summary>
-        public string PaymentType { get => this._paymentType; set => _paymentType = value; }
+        public string PaymentType { get; set; }
     }
 }

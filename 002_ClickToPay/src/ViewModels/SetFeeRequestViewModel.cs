@@ -11,7 +11,6 @@ namespace Zaldetia.ClickToPay.Api.Client.ViewModels
     public class SetFeeRequestViewModel : BaseRequestViewModel
     {
         private string _companyId;
-        private string _paymentType;
         /// <summary>
         /// The 4-character alpha-numeric code of the company
         /// </summary>
@@ -23,7 +22,7 @@ namespace Zaldetia.ClickToPay.Api.Client.ViewModels
         /// <summary>
         /// The SleMANAGER PscCore.Constants.EasyPayPaymentType flags to use these fees for. Null ignores the payment types
         /// </summary>
-        public string PaymentType { get => this._paymentType; set => _paymentType = value; }
+        public string PaymentType { get; set; }
         /// <summary>
         /// Overriden flat fee value (null desn't override)
         /// </summary>

@@ -94,7 +94,7 @@ namespace Zaldetia.ClickToPay.Api.Client.ViewModels
         public bool? SendClickToPayEmail { get; set; }
         bool ICreateInvoiceRequestViewModel.SendClickToPayEmail
         {
-            get => SendClickToPayEmail.HasValue ? SendClickToPayEmail.Value : false;
+            get => SendClickToPayEmail ?? false;
             set => SendClickToPayEmail = value;
         }
         /// <summary>
