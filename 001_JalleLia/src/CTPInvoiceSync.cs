@@ -14,12 +14,12 @@ namespace JalleLia
     using RestSharp;
 
     [Serializable]
-    [PXCacheName("ClickToPay Invoice Sync Filter")]
+    [PXCacheName(CTPMessages.CTPInvoiceSyncFilter_CacheName)]
     public class SyncInvoiceFilter : IBqlTable
     {
         #region SyncAction
         [PXString(1, IsFixed = true)]
-        [PXDefault("N", PersistingCheck = PXPersistingCheck.Nothing)]
+        [PXDefault(CTPSyncAction.Sync, PersistingCheck = PXPersistingCheck.Nothing)]
         [PXUIField(DisplayName = "Action")]
         [CTPSyncAction.List]
         public virtual string SyncAction { get; set; }
@@ -54,7 +54,7 @@ namespace JalleLia
 
         protected virtual System.Collections.IEnumerable invoices()
         {
-            if (Filter.Current.SyncAction == "N")
+            if (Filter.Current.SyncAction == CTPSyncAction.Sync)
             {
                 return SelectFrom<ARInvoice>.Where<CTPARInvoiceExt.usrCTPSyncNeeded.IsEqual<@P.AsBool>>
                     .OrderBy<Desc<ARInvoice.docDate>>.View.Select(this, true);
@@ -115,11 +115,11 @@ namespace JalleLia
                         .View.Select(invoiceMaint, arInvoice.CustomerID).FirstOrDefault());
                     switch (filter.SyncAction)
                     {
-                        case "F":
+                        case CTPSyncAction.FindSync:
                             ExecuteDetermineSyncStatus(arInvoice, ctpSetup, invoiceMaint, invoiceMaintExt, customerExt, arInvoiceList);
                             break;
 
-                        case "N":
+                        case CTPSyncAction.Sync:
                             ExecuteFixSyncIssues(eCache, arInvoice, invoiceMaint, invoiceMaintExt, arInvoiceList, ctpSetup);
                             break;
                     }
@@ -221,9 +221,8 @@ namespace JalleLia
             bool IsClickToPayInvoiceFound()
             {
                 var errorText = clickToPayInvoice["errorMessage"]?.ToString();
-                bool isInClickToPay = errorText != "Item not found";
 
-                return isInClickToPay;
+                return errorText != "Item not found";
             }
 
             decimal AmountAtClickToPay()
@@ -238,15 +237,15 @@ namespace JalleLia
             {
                 switch (customerExt.UsrCTPCustOptInOut)
                 {
-                    case "D":
-                        if ("O" == ctpSetup.DefaultCustOptInOut)
+                    case CTPOptInOut.Default:
+                        if (CTPOptInOut.OptOut == ctpSetup.DefaultCustOptInOut)
                             return false;
-                        else if ("I" == ctpSetup.DefaultCustOptInOut)
+                        else if (CTPOptInOut.OptIn == ctpSetup.DefaultCustOptInOut)
                             return true;
                         break;
-                    case "O":
+                    case CTPOptInOut.OptOut:
                         return false;
-                    case "I":
+                    case CTPOptInOut.OptIn:
                         return true;
                 }
                 return true;

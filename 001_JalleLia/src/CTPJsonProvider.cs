@@ -12,13 +12,11 @@ namespace JalleLia
 
         public string Serialize<T>(T obj)
         {
-            var serialized = JsonConvert.SerializeObject(obj,
+            return JsonConvert.SerializeObject(obj,
                 new JsonSerializerSettings
                 {
                     NullValueHandling = NullValueHandling.Ignore
                 });
-
-            return serialized;
         }
     }
 }

@@ -1,12 +1,13 @@
 using PX.Data;
 using PX.Data.BQL;
+using JalleLia;
 
 public static class CTPOrderAction
 {
    public class ListAttribute : PXStringListAttribute
    {
 	  public ListAttribute()
-		 : base(new[] { Authorizations, BackOrders }, new[] { "Orders With Authorizations", "Back Orders To Resend" }
+		 : base(new[] { Authorizations, BackOrders }, new[] { CTPMessages.OrdersWithAuthorizations, CTPMessages.BackOrdersToResend }
 	  ) { }
    }
 

@@ -6,7 +6,7 @@ public static class CTPSyncAction
    public class ListAttribute : PXStringListAttribute
    {
 	  public ListAttribute()
-		  : base(new[] {FindSync, Sync}, new[] {"(Obsolete)Find Sync Issues", "Sync"}) { }
+		  : base(new[] {FindSync, Sync}, new[] {CTPMessages.FindSync, CTPMessages.Sync}) { }
    }
 
    public const string Sync = "N";

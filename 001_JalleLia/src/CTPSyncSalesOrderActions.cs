@@ -1,12 +1,13 @@
 using PX.Data;
 using PX.Data.BQL;
+using JalleLia;
 
 public static class CTPSyncSalesOrderAction
 {
    public class ListAttribute : PXStringListAttribute
    {
 	  public ListAttribute()
-		 : base(new[] { FindSync, Sync }, new[] { "(Obsolete)Find Sync Issues", "Sync" }) { }
+		 : base(new[] { FindSync, Sync }, new[] { CTPMessages.FindSync, CTPMessages.Sync }) { }
    }
 
 	 public const string Sync = "N";

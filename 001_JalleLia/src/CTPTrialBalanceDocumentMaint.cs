@@ -19,7 +19,7 @@ namespace JalleLia
             PurgeOldTrialBalanceRecords();
 
             string thisCompany = PXInstanceHelper.CurrentCompany.ToString();
-            CTPSetup ctpSetup = (CTPSetup)ClickToPaySetup.Select().FirstOrDefault();
+            CTPSetup ctpSetup = ClickToPaySetup.Select().FirstOrDefault();
 
             //Get All Outstanding Invoices
             var trialBalanceGetter = new TrialBalanceGetter(ctpSetup, thisCompany);
@@ -36,7 +36,7 @@ namespace JalleLia
 
                 foreach (var ctpTrialBalanceDocument in results)
                 {
-                    InsertTrailBalanceDocument(ctpTrialBalanceDocument);
+                    InsertTrialBalanceDocument(ctpTrialBalanceDocument);
                 }
 
                 blockNumber++;
@@ -54,7 +54,7 @@ namespace JalleLia
 
                 foreach (var ctpTrialBalanceDocument in results)
                 {
-                    InsertTrailBalanceDocument(ctpTrialBalanceDocument);
+                    InsertTrialBalanceDocument(ctpTrialBalanceDocument);
                 }
 
                 blockNumber++;
@@ -94,12 +94,12 @@ namespace JalleLia
                         Amount = decimal.Parse(invoice.CuryOrigDocAmt.ToString()),
                         CtpCompanyId = PXInstanceHelper.CurrentCompany.ToString(),
                         CtpCustomerId = invoice.CustomerID.ToString(),
-                        DocumentType = "I",
+                        DocumentType = CTPTrialBalanceDocumentType.Invoice,
                         SyncNeeded = true
                     };
 
                     //Insert the record
-                    InsertTrailBalanceDocument(record);
+                    InsertTrialBalanceDocument(record);
                 }
             }
             catch (Exception ex)
@@ -143,12 +143,12 @@ namespace JalleLia
                         Amount = so.CuryOrderTotal,
                         CtpCompanyId = PXInstanceHelper.CurrentCompany.ToString(),
                         CtpCustomerId = so.CustomerID.ToString(),
-                        DocumentType = "S",
+                        DocumentType = CTPTrialBalanceDocumentType.SalesOrder,
                     SyncNeeded = true
                     };
 
                     //Insert the record
-                    InsertTrailBalanceDocument(record);
+                    InsertTrialBalanceDocument(record);
                 }
             }
             catch (Exception ex)
@@ -295,7 +295,7 @@ namespace JalleLia
         private CTPCustomerExt GetCustomerExt(int? customerID)
             => ((Customer)PXSelect<Customer, Where<Customer.bAccountID, Equal<Required<Customer.bAccountID>>>>.Select(this, customerID))?.GetExtension<CTPCustomerExt>();
 
-        private void InsertTrailBalanceDocument(CTPTrialBalanceDocument document)
+        private void InsertTrialBalanceDocument(CTPTrialBalanceDocument document)
         {
             var result = CTPTrialBalanceDocument.Cache.Insert(document);
             if (result == null)

@@ -6,7 +6,7 @@ namespace JalleLia
 		public class ListAttribute : PXStringListAttribute
 		{
 			public ListAttribute()
-				: base(new[] { Invoice, SalesOrder }, new[] { "Invoice", "SalesOrder" }) { }
+				: base(new[] { Invoice, SalesOrder }, new[] { CTPMessages.Invoice, CTPMessages.SalesOrder }) { }
 		}
 
 		public const string Invoice = "I";

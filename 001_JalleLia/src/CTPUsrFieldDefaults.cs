@@ -10,16 +10,16 @@ namespace JalleLia
         #pragma warning disable 0618
         public override void UpdateDatabase()
         {
-            WriteLog("UpdateDatabase Event: Setting All Existing Customers to use Default CTPOptInOut if never initialized");
+            WriteLog(CTPMessages.UpdateDatabaseEventSettingAllExistingCustomersToUseDefaultCTPOptInOutIfNeverInitialized);
 
             PXDatabase.Update<Customer>(
-                new PXDataFieldAssign<CTPCustomerExt.usrCTPCustOptInOut>(PXDbType.NChar, 1, "D"),
+                new PXDataFieldAssign<CTPCustomerExt.usrCTPCustOptInOut>(PXDbType.NChar, 1, CTPOptInOut.Default),
                 new PXDataFieldRestrict<CTPCustomerExt.usrCTPCustOptInOut>(PXDbType.NChar, 1, null, PXComp.ISNULL));
             
-            WriteLog("Updating database: setting all existing customers to use default SO behavior if never initialized");
+            WriteLog(CTPMessages.UpdateDatabaseEventSettingAllExistingCustomersToUseDefaultSOBehaviorIfNeverInitialized);
             
             PXDatabase.Update<Customer>(
-                new PXDataFieldAssign<CTPCustomerExt.usrCTPSoBehavior>(PXDbType.NChar, 1, "D"),
+                new PXDataFieldAssign<CTPCustomerExt.usrCTPSoBehavior>(PXDbType.NChar, 1, CTPSoBehavior.Default),
                 new PXDataFieldRestrict<CTPCustomerExt.usrCTPSoBehavior>(PXDbType.NChar, 1, null, PXComp.ISNULL));
         }
         #pragma warning restore 0618

@@ -6,7 +6,7 @@ using PX.Data.BQL;
 namespace JalleLia
 {
     [Serializable]
-    [PXCacheName("ClickToPay SalesOrder Sync Filter")]
+    [PXCacheName(CTPMessages.CTPSalesOrderSyncFilter_CacheName)]
     public class SyncSalesOrderFilter : IBqlTable
 	{
 		#region SyncAction
@@ -14,7 +14,7 @@ namespace JalleLia
 		/// The sync action for this processing invocation
 		/// </summary>
 		[PXString(1, IsUnicode = false, IsFixed = true)]
-		[PXDefault("N", PersistingCheck = PXPersistingCheck.Nothing)]
+		[PXDefault(CTPSyncAction.Sync, PersistingCheck = PXPersistingCheck.Nothing)]
 		[PXUIField(DisplayName = "Action")]
 		[CTPSyncAction.List]
 		public virtual string SyncAction { get; set; }

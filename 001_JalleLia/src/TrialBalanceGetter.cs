@@ -59,9 +59,9 @@ namespace JalleLia
         private CTPSetup CTPSetup { get; }
         private string CompanyId { get; }
 
-        public TrialBalanceGetter(CTPSetup cTPSetup, string companyId)
+        public TrialBalanceGetter(CTPSetup ctpSetup, string companyId)
         {
-            CTPSetup = cTPSetup ?? throw new System.Exception("A null CTP setup option was not provided in TrialBalanceGetter Constructor");
+            CTPSetup = ctpSetup ?? throw new System.Exception("A null CTP setup option was not provided in TrialBalanceGetter Constructor");
             if (string.IsNullOrEmpty(companyId)) throw new System.Exception("A company ID was not provided to the TrialBalanceGetter constructor");
             if (string.IsNullOrEmpty(CTPSetup.CtpApiKey)) throw new System.Exception("ApplicationId Key was not provided");
             if (string.IsNullOrEmpty(CTPSetup.CtpUrl)) throw new System.Exception("CtpUrl was not provided");
@@ -77,9 +77,8 @@ namespace JalleLia
             {
                 bool removeInvoice = false;
                 DateTime.TryParse(d.LastPaymentDate?.ToString(), out DateTime outDate);
-                DateTime dt = default;
                 DateTime? paymentDate = outDate;
-                if (paymentDate == dt) paymentDate = null;
+                if (paymentDate == default(DateTime)) paymentDate = null;
 
                 // if invoice then ensure document is still open
                 if (type == CtpTrialBalanceType.Invoice)
@@ -91,7 +90,7 @@ namespace JalleLia
                     }
                 }
 
-                CTPTrialBalanceDocument ti = new CTPTrialBalanceDocument
+                results.Add(new CTPTrialBalanceDocument
                 {
                     Guid = d.Guid,
                     LastPaymentDate = paymentDate,
@@ -105,10 +104,8 @@ namespace JalleLia
                     RemoveInvoices = removeInvoice,
                     RemoveSO = type == CtpTrialBalanceType.SalesOrder 
                                && !CTPTrialBalanceDocumentMaint.CheckSalesOrdersExistsInAcumatica(soGraph, d.Number),
-                    DocumentType = type == CtpTrialBalanceType.Invoice ? "I" : "S"
-                };
-
-                results.Add(ti);
+                    DocumentType = type == CtpTrialBalanceType.Invoice ? CTPTrialBalanceDocumentType.Invoice : CTPTrialBalanceDocumentType.SalesOrder
+                });
 
             }
 
@@ -130,7 +127,7 @@ namespace JalleLia
             request.AddHeader("Content-Type", "application/json");
 
             // Filter for open invoices
-            CtpTrialBalanceFilters filter1 = new CtpTrialBalanceFilters
+            CtpTrialBalanceFilters openDocumentsFilter = new CtpTrialBalanceFilters
             {
                 IsSpecified = true,
                 Parameter = "outstandingBalance",
@@ -138,13 +135,11 @@ namespace JalleLia
                 ReferenceValue = "0.00"
             };
 
-            List<CtpTrialBalanceFilters> myFilters = new List<CtpTrialBalanceFilters> { filter1 };
-
             CtpTrialBalanceRequest invRequest = new CtpTrialBalanceRequest
             {
                 ApiKey = CTPSetup.CtpApiKey,
                 BlockNumber = blockNumber,
-                Filters = myFilters
+                Filters = new List<CtpTrialBalanceFilters> { openDocumentsFilter }
             };
 
             var jsonBodyString = Newtonsoft.Json.JsonConvert.SerializeObject(invRequest, Newtonsoft.Json.Formatting.Indented);
@@ -153,9 +148,7 @@ namespace JalleLia
 
             var response = client.Execute(request);
 
-            CtpTrialBalanceResponse invResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<CtpTrialBalanceResponse>(response.Content);
-
-            return invResponse;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<CtpTrialBalanceResponse>(response.Content);
         }
 
         public CtpTrialBalanceInvReponse RemoveCTPInvoice(string companyId, string customerId, string invoiceId, CtpTrialBalanceType trialBalanceType)
@@ -186,9 +179,7 @@ namespace JalleLia
 
             var response = client.Execute(request);
 
-            CtpTrialBalanceInvReponse invResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<CtpTrialBalanceInvReponse>(response.Content);
-
-            return invResponse;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<CtpTrialBalanceInvReponse>(response.Content);
         }
     }
 }

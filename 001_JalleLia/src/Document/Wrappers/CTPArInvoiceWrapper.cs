@@ -87,11 +87,11 @@ namespace JalleLia.Document.Wrappers
             if (string.IsNullOrEmpty(fullName))
                 return new CtpContactName { FirstName = "", LastName = "" };
 
-            var s = fullName.Split(' ');
-            if (s.Length < 2)
-                return new CtpContactName { FirstName = s.First(), LastName = "" };
+            var nameParts = fullName.Split(' ');
+            if (nameParts.Length < 2)
+                return new CtpContactName { FirstName = nameParts.First(), LastName = "" };
 
-            var name = new CtpContactName { LastName = s.Last() };
+            var name = new CtpContactName { LastName = nameParts.Last() };
             name.FirstName = fullName.Substring(0, fullName.Length - name.LastName.Length).Trim();
             return name;
         }
@@ -128,12 +128,12 @@ namespace JalleLia.Document.Wrappers
             hash = (hash * 7) + Info.Amount.GetHashCode();
             hash = (hash * 7) + (Info.CustomerCode?.GetHashCode() ?? 0);
             hash = (hash * 7) + (Info.PoNumber?.GetHashCode() ?? 0);
-            foreach (var i in Info.LineItems)
+            foreach (var lineItem in Info.LineItems)
             {
-                hash = (hash * 7) + (i.Sku?.GetHashCode() ?? 0);
-                hash = (hash * 7) + i.Quantity.GetHashCode();
-                hash = (hash * 7) + i.UnitPrice.GetHashCode();
-                hash = (hash * 7) + (i.ErpItemCode?.GetHashCode() ?? 0);
+                hash = (hash * 7) + (lineItem.Sku?.GetHashCode() ?? 0);
+                hash = (hash * 7) + lineItem.Quantity.GetHashCode();
+                hash = (hash * 7) + lineItem.UnitPrice.GetHashCode();
+                hash = (hash * 7) + (lineItem.ErpItemCode?.GetHashCode() ?? 0);
             }
             return hash;
         }

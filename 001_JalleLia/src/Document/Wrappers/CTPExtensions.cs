@@ -6,7 +6,7 @@ namespace JalleLia.Document.Wrappers
 {
     public static class CTPExtensions
     {
-        public static CTPInvoiceLineItem ToC2PLineItem(this ARTran l, CTPSetup setup, PXGraph graph)
+        public static CTPInvoiceLineItem ToC2PLineItem(this ARTran line, CTPSetup setup, PXGraph graph)
         {
             var item = new PXSelect<
                 InventoryItem,
@@ -15,24 +15,22 @@ namespace JalleLia.Document.Wrappers
                             Equal<
                                 Required<
                                     InventoryItem.inventoryID>>>>(graph)
-                .SelectSingle(l.InventoryID);
-            var result = new CTPInvoiceLineItem
+                .SelectSingle(line.InventoryID);
+            return new CTPInvoiceLineItem
             {
                 CommodityCode = setup.ItemCommodityCode,
-                CustomItemCode = item?.InventoryCD ?? l.LineType,
-                Description = l.TranDesc ?? "Null",
-                Discount = l.CuryDiscAmt ?? 0,
-                DiscountPercent = l.DiscPct ?? 0,
-                ErpItemCode = item?.InventoryCD ?? l.LineType,
-                ExtendedPrice = l.CuryExtPrice ?? 0,
-                Quantity = l.Qty ?? 0,
-                Sku = item?.InventoryCD ?? l.LineType,
-                Tax = l.CuryTaxAmt ?? 0,
-                UnitOfMeasure = l.UOM,
-                UnitPrice = l.CuryUnitPrice ?? 0
+                CustomItemCode = item?.InventoryCD ?? line.LineType,
+                Description = line.TranDesc ?? "Null",
+                Discount = line.CuryDiscAmt ?? 0,
+                DiscountPercent = line.DiscPct ?? 0,
+                ErpItemCode = item?.InventoryCD ?? line.LineType,
+                ExtendedPrice = line.CuryExtPrice ?? 0,
+                Quantity = line.Qty ?? 0,
+                Sku = item?.InventoryCD ?? line.LineType,
+                Tax = line.CuryTaxAmt ?? 0,
+                UnitOfMeasure = line.UOM,
+                UnitPrice = line.CuryUnitPrice ?? 0
             };
-
-            return result;
         }
     }
 }
