@@ -119,12 +119,12 @@ namespace JalleLia
 
         private IClientApi? _client;
 
-        public BaseResponseViewModel MarkPaymentRetrieved(long iD)
+        public BaseResponseViewModel MarkPaymentRetrieved(long id)
         {
             var request = new MarkPaymentRetrievedRequestViewModel
             {
                 ApiKey = ApiKey,
-                Id = iD
+                Id = id
             };
 
             return Client.MarkPaymentRetrieved(request);
@@ -191,14 +191,12 @@ namespace JalleLia
 
         public static CTPInvoiceNumber ParseCtpInvoiceNumber(string ctpInvoiceNumber)
         {
-            var ret = new CTPInvoiceNumber
+            return new CTPInvoiceNumber
             {
                 C2PInvoiceNumber = ctpInvoiceNumber,
                 DocumentType = ctpInvoiceNumber.Substring(0, 2),
                 DocumentIdentifier = ctpInvoiceNumber,
             };
-
-            return ret;
         }
 
         public ReversePaymentResponseViewModel ReversePayment(long id)

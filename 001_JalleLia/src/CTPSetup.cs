@@ -125,9 +125,9 @@ namespace JalleLia
         #endregion
         #region DefaultCustOptInOut
         [PXDBString(1, IsUnicode = true)]
-        [PXDefault("O")]
+        [PXDefault(CtpCustomerOptInOut.OptOut)]
         [PXUIField(DisplayName = "Default Customer Opt In/Out")]
-        [PXStringList(new[] { "O", "I" }, new[] { "Customer Opt Out", "Customer Opt In" })]
+        [PXStringList(new[] { CtpCustomerOptInOut.OptOut, CtpCustomerOptInOut.OptIn }, new[] { "Customer Opt Out", "Customer Opt In" })]
         public virtual string DefaultCustOptInOut
         {
             get
@@ -143,9 +143,9 @@ namespace JalleLia
         #endregion
         #region defaultSoBehavior
         [PXDBString(1, IsUnicode = true)]
-        [PXDefault("N")]
+        [PXDefault(CtpSoBehavior.None)]
         [PXUIField(DisplayName = "Sales Order Behavior")]
-        [PXStringList(new[] { "N", "A", "S" }, new[] { "None", "Authorize", "Sale" })]
+        [PXStringList(new[] { CtpSoBehavior.None, CtpSoBehavior.Authorize, CtpSoBehavior.Sale }, new[] { "None", "Authorize", "Sale" })]
         public virtual string DefaultSoBehavior
         {
             get
@@ -270,7 +270,7 @@ namespace JalleLia
         [PXUIField(DisplayName = "WebHook Shared Key", Visible = false)]
         public virtual Guid? WebHookSharedKey
         {
-            get => new Guid(_WebHookSharedKey.ToString());
+            get => _WebHookSharedKey;
             set
             {
                 if (value.HasValue)
@@ -356,8 +356,8 @@ namespace JalleLia
         #endregion
         #region DefaultImportType
         [PXDBString(3)]
-        [PXStringList(new string[] { "PMT", "PPM" }, new string[] { "Payment", "Prepayment" })]
-        [PXDefault("PMT")]
+        [PXStringList(new string[] { ARDocType.Payment, ARDocType.Prepayment }, new string[] { "Payment", "Prepayment" })]
+        [PXDefault(ARDocType.Payment)]
         [PXUIField(DisplayName = "Default Import Type")]
         public string DefaultImportType { get; set; }
         public abstract class defaultImportType : PX.Data.BQL.BqlString.Field<defaultImportType> { }

@@ -57,7 +57,7 @@ namespace JalleLia
         [PXUIField(DisplayName = "Test Connection")]
         protected virtual void testConnection()
         {
-            PXTrace.WriteInformation("Starting Test Connection");
+            PXTrace.WriteInformation(CTPMessages.StartingTestConnection);
 
             var ctpBaseUrl = ClickToPaySetup.Current.CtpUrl;
             var ctpApiKey = ClickToPaySetup.Current.CtpApiKey;
@@ -73,18 +73,18 @@ namespace JalleLia
                 InvoiceId = "nonexist"
             });
 
-            if (response?.StatusClassCode == 3
-                || response?.StatusClassCode == 1)
+            if (response?.StatusClassCode == (int)StatusClassCode.Error
+                || response?.StatusClassCode == (int)StatusClassCode.Success)
             {
                 JalleLia.CTPActivation.ResetActivated();
-                ClickToPaySetup.Ask("Successfully Connected to ClickToPay Server", MessageButtons.OK);
+                ClickToPaySetup.Ask(CTPMessages.ConnectionSuccess, MessageButtons.OK);
             }
             else
             {
-                throw new PXException("The connection to the C2P server was unsuccessful.");
+                throw new PXException(CTPMessages.ConnectionError);
             }
 
-            PXTrace.WriteInformation("Finishing Test Connection");
+            PXTrace.WriteInformation(CTPMessages.FinishingTestConnection);
         }
 
         private static void MakeSurePaymentMethodIsCompatible(PaymentMethod bankPaymentMethod)
@@ -92,9 +92,9 @@ namespace JalleLia
             if (bankPaymentMethod == null)
                 throw new ArgumentNullException(nameof(bankPaymentMethod));
 
-            if (bankPaymentMethod.PaymentType != "CHC")
+            if (bankPaymentMethod.PaymentType != CTPConstants.CashOrCheckCode)
             {
-                throw new PXException("The Banking Payment Method Cannot Be Other Than Cash Check When Using ClickToPay");
+                throw new PXException(CTPMessages.TheBankingPaymentMethodCannotBeOtherThanCashCheckWhenUsingClickToPay);
             }
         }
 

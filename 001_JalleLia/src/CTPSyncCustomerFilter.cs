@@ -5,11 +5,11 @@ using PX.Objects.AR;
 namespace JalleLia
 {
     [Serializable]
-    [PXCacheName("ClickToPay Order Authorization Filter")]
+    [PXCacheName(CTPMessages.CTPOrderAuthorizationFilter_CacheName)]
     public class OrderFilter : IBqlTable
     {
         [PXString(1, IsUnicode = false, IsFixed = true)]
-        [PXDefault("A", PersistingCheck = PXPersistingCheck.Nothing)]
+        [PXDefault(CTPOrderAction.Authorizations, PersistingCheck = PXPersistingCheck.Nothing)]
         [PXUIField(DisplayName = "Action")]
         [CTPOrderAction.List]
         public virtual string OrderAction { get; set; }

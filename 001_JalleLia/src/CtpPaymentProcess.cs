@@ -33,15 +33,15 @@ namespace JalleLia
 
         public IEnumerable Payments()
         {
-            var payments = GetUnDownloadedCTPPayments();
+            var unDownloadedPayments = GetUnDownloadedCTPPayments();
             var paymentsCache = Caches[typeof(CTPPayment)];
             paymentsCache.AllowInsert = false;
             paymentsCache.AllowUpdate = true;
             if (paymentsCache.Current != null)
                 return this.payments.Cache.Cached;
-            foreach (var overduePayment in payments)
+            foreach (var jsonPayment in unDownloadedPayments)
             {
-                var payment = ConvertJsonPaymentToCtpPayment((JObject) overduePayment);
+                var payment = ConvertJsonPaymentToCtpPayment((JObject) jsonPayment);
                 
                 if (payment.IsMarkedRetrieved)
                     continue;
@@ -53,10 +53,10 @@ namespace JalleLia
 
         public static PaymentViewModelV2 ConvertJsonPaymentToCtpPayment(JObject jsonPayment)
         {
-            var outputPayment = new PaymentViewModelV2
+            var payment = new PaymentViewModelV2
             {
                 AccountName = ((string) jsonPayment["accountName"]),
-                Amount = ((decimal) (jsonPayment["amount"] ?? (JToken)0.0)),
+                Amount = (decimal) (jsonPayment["amount"] ?? 0.0),
                 GarmenixTransactionId = ((string) jsonPayment["garmenixTransactionId"]),
                 BankAccountType = ((string) jsonPayment["bankAccountType"]),
                 CcBrand = ((string) jsonPayment["ccBrand"]),
@@ -67,9 +67,9 @@ namespace JalleLia
                 Currency = ((string) jsonPayment["currency"]),
                 CustomerId = ((string) jsonPayment["customerId"]),
                 Date = ((string) jsonPayment["date"]),
-                Adjustment = (decimal)(jsonPayment["adjustment"] ?? (JToken)0.0),
+                Adjustment = (decimal)(jsonPayment["adjustment"] ?? 0.0),
                 Flags = ((long) jsonPayment["flags"]),
-                IsMarkedRetrieved = (bool) (jsonPayment["isMarkedRetrieved"] ?? (JToken)false),
+                IsMarkedRetrieved = (bool) (jsonPayment["isMarkedRetrieved"] ?? false),
                 Id = ((string) jsonPayment["id"]),
                 MaskedBankAccountNumber = ((string) jsonPayment["maskedBankAccountNumber"]),
                 MaskedCcNumber = ((string) jsonPayment["maskedCcNumber"]),
@@ -78,22 +78,20 @@ namespace JalleLia
                 TransType = ((string) jsonPayment["transactionType"]),
                 Invoices = new List<PaymentInvoiceViewModel>()
             };
-            var payment = outputPayment;
             payment.Surcharge = ((decimal?)(jsonPayment["surcharge"]) ?? decimal.Zero);
-            foreach (var i in jsonPayment["documents"])
+            foreach (var document in jsonPayment["documents"])
             {
                 var paymentInvoice = new PaymentInvoiceViewModelV2
                 {
-                    Amount = ((decimal)(i[(object)"amount"] ?? (JToken)0.0)),
-                    InvoiceId = ((string)i[(object)"documentId"]),
-                    RemainingBalance = ((decimal)(i[(object)"remainingBalance"] ?? (JToken)0.0)),
-                    DocumentType = ((string)i[(object)"documentType"])
+                    Amount = (decimal)(document["amount"] ?? 0.0),
+                    InvoiceId = (string)document["documentId"],
+                    RemainingBalance = (decimal)(document["remainingBalance"] ?? 0.0),
+                    DocumentType = (string)document["documentType"]
                 };
 
-                paymentInvoice.Surcharge = ((decimal?)(i[(object)"surcharge"]) ?? decimal.Zero);
+                paymentInvoice.Surcharge = ((decimal?)(document["surcharge"]) ?? decimal.Zero);
               
-                PaymentInvoiceViewModelV2 x = paymentInvoice;
-                payment.Invoices.Add(x);
+                payment.Invoices.Add(paymentInvoice);
             }
 
             return payment;
@@ -127,7 +125,7 @@ namespace JalleLia
                         .FirstOrDefault();
             DateTime.TryParse(payment.Date, out DateTime paymentDate);
             
-            var cTPPayment = new CTPPayment
+            return new CTPPayment
             {
                 CustomerID = int.Parse(payment.CustomerId),
                 Customer = customer == null ? "null" : $"{customer.AcctCD}:{customer.AcctName}",
@@ -141,9 +139,6 @@ namespace JalleLia
                 MarkDownloaded = false,
                 TransType = payment.TransType
             };
-
-        
-            return cTPPayment;
         }
 
         private static string InvoicesAsSpaceDelimitedString(PaymentViewModel payment)
@@ -182,7 +177,7 @@ namespace JalleLia
 
         public void ProcessPayment(CTPPayment payment, SOOrderEntry soMaintGraph, List<ARInvoice> invoiceList = null)
         {
-            PXTrace.WriteInformation("Processing {0}", payment);
+            PXTrace.WriteInformation(CTPMessages.Processing_0_, payment);
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
             switch (payment.TransType)
@@ -198,7 +193,7 @@ namespace JalleLia
                     break;
             }
             stopwatch.Stop();
-            PXTrace.WriteInformation("Payment {0} finished in {1} Seconds", payment.GarmenixTransactionID,
+            PXTrace.WriteInformation(CTPMessages.Payment_0_FinishedIn_1_Seconds, payment.GarmenixTransactionID,
                 stopwatch.Elapsed.TotalSeconds);
         }
 
@@ -256,15 +251,15 @@ namespace JalleLia
                 var inserted = arPaymentEntry.CurrentDocument.Insert(paymentCreated);
                 if (inserted.CashAccountID == null)
                     throw new PXException(
-                        "The ClickToPay Processor was unable to create a payment because the CashAccount is empty. Please verify that the {0} banking payment method has an acount configured to be the AR Default",
+                        CTPMessages.TheClickToPayProcessorWasUnableToCreateAPayment,
                         bankPaymentMethod.PaymentMethodID);
                 inserted = MakeSurePaymentHasAProjectId(inserted, arPaymentEntry);
                 arPaymentEntry = invoiceList == null
                     ? AddDocumentsFromCTPPaymentObject(payment, arPaymentEntry)
                     : AddAppliedDocumentsFromInvoiceList(arPaymentEntry, invoiceList);
                 arPaymentEntry.Persist();
-                PXTrace.WriteInformation("{0} was generated and Saved", new object[] {inserted.RefNbr});
-                PXTrace.WriteInformation("Payment Written to system {0}\n\rProceeding to mark ClickToPay as Paid",
+                PXTrace.WriteInformation(CTPMessages._0_WasGeneratedAndSaved, new object[] {inserted.RefNbr});
+                PXTrace.WriteInformation(CTPMessages.PaymentWrittenToSystem_0_ProceedingToMarkClickToPayAsPaid,
                     payment.GarmenixTransactionId);
 
                 var releaseAction = arPaymentEntry.Actions["Release"];
@@ -274,7 +269,7 @@ namespace JalleLia
             catch (Exception exception)
             {
                 PXTrace.WriteInformation(
-                    "An Exception Occured when attempting to process Payment to DB.\n\rTransaction:{0}\n\rMessage:{1}",
+                    CTPMessages.AnExceptionOccuredWhenAttemptingToProcessPaymentToDB__Transaction_0__Message_1_,
                     payment.GarmenixTransactionId, exception.Message);
                 if (paymentData.MarkDownloaded == true)
                 {
@@ -298,7 +293,7 @@ namespace JalleLia
                 var insertedAdjust = arPaymentEntry.Adjustments.Insert(aradjust);
                 if (insertedAdjust == null)
                 {
-                    throw new PXException("The ARAdjust record failed to insert into the adjustments view");
+                    throw new PXException(CTPMessages.TheARAdjustRecordFailedToInsertIntoTheAdjustmentsView);
                 }
             }
 
@@ -310,8 +305,8 @@ namespace JalleLia
         {
             foreach (var invoice in paymentFromCtp.Invoices)
             {
-                var thePayment = (PaymentInvoiceViewModelV2) invoice;
-                if (thePayment.DocumentType != "SalesOrder")
+                var document = (PaymentInvoiceViewModelV2) invoice;
+                if (document.DocumentType != CTPMessages.SalesOrder)
                 {
                     var aradjust = new ARAdjust
                     {
@@ -321,12 +316,12 @@ namespace JalleLia
                     var insertedAdjust = arPaymentEntry.Adjustments.Insert(aradjust);
                     if (insertedAdjust == null)
                     {
-                        throw new PXException("The ARAdjust record failed to insert into the adjustments view");
+                        throw new PXException(CTPMessages.TheARAdjustRecordFailedToInsertIntoTheAdjustmentsView);
                     }
                 }
                 else
                 {
-                    var soNbr = thePayment.InvoiceId;
+                    var soNbr = document.InvoiceId;
                     //Get The SO
                     if (IsSoComplete(soNbr))
                     {
@@ -335,9 +330,9 @@ namespace JalleLia
                             PXTrace.WriteInformation("The SO indicates it is complete: Looking for invoices to apply");
                             var invoices = GetInvoicesFromSo(soNbr);
                             var totalBalance = invoices.Sum(x => x.CuryDocBal);
-                            if (totalBalance != thePayment.Amount)
-                                throw new PXException("The Payment Amount {0} Does Not Match Sum Of Invoices {1}",
-                                    thePayment.Amount,
+                            if (totalBalance != document.Amount)
+                                throw new PXException(CTPMessages.PaymentAmountDoesNotMatchSumOfInvoices,
+                                    document.Amount,
                                     totalBalance);
 
                             foreach (var invoiceData in invoices)
@@ -350,7 +345,7 @@ namespace JalleLia
                                 var insertedAdjust = arPaymentEntry.Adjustments.Insert(aradjust);
                                 if (insertedAdjust == null)
                                 {
-                                    throw new PXException("The ARAdjust record failed to insert into the adjustments view");
+                                    throw new PXException(CTPMessages.TheARAdjustRecordFailedToInsertIntoTheAdjustmentsView);
                                 }
                             }
                         }
@@ -366,13 +361,13 @@ namespace JalleLia
                         var soAdjust = new SOAdjust
                         {
                             AdjdOrderNbr = soNbr,
-                            CuryAdjdAmt = thePayment.Amount
+                            CuryAdjdAmt = document.Amount
                         };
                         var insertedSoAdjust = arPaymentEntry.SOAdjustments.Insert(soAdjust);
 
                         if (insertedSoAdjust == null)
                         {
-                            throw new PXException("The ARAdjust record failed to insert into the adjustments view");
+                            throw new PXException(CTPMessages.TheARAdjustRecordFailedToInsertIntoTheAdjustmentsView);
                         }
                     }
                 }
@@ -388,8 +383,7 @@ namespace JalleLia
                 SelectFrom<SOOrder>
                         .Where<SOOrder.orderNbr.IsEqual<P.AsString>>.View
                         .Select(soGraph, soNbr).FirstOrDefault();
-            var isOrderCompelte = soOrder.Status == "C";
-            return isOrderCompelte;
+            return soOrder.Status == SOOrderStatus.Completed;
         }
 
         public static List<ARInvoice> GetInvoicesFromSo(string orderNbr)
@@ -423,9 +417,9 @@ namespace JalleLia
 
         private static void MakeSurePaymentMethodIsCompatible(PaymentMethod bankPaymentMethod)
         {
-            if (bankPaymentMethod.PaymentType != "CHC")
+            if (bankPaymentMethod.PaymentType != CTPConstants.CashOrCheckCode)
             {
-                throw new PXException("The Banking Payment Method Cannot Be Other Than Cash Check When Using ClickToPay");
+                throw new PXException(CTPMessages.TheBankingPaymentMethodCannotBeOtherThanCashCheckWhenUsingClickToPay);
             }
         }
 
@@ -467,32 +461,32 @@ namespace JalleLia
        
         private void CreateARInvoiceForSurcharge(CTPPayment payment, ARInvoiceEntry arInvoiceEntry)
         {
-            PXTrace.WriteInformation("Processing Surcharge Invoice for {0}",payment.Invoices);
+            PXTrace.WriteInformation(CTPMessages.Processing_Surcharge_Invoice_For_0,payment.Invoices);
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
             var paymentObject = CTPProcessAuthorizations.GetPaymentFromCtp(payment.Id, setup.Current);
             var paymentData = ConvertJsonPaymentToCtpPayment(paymentObject);
             foreach (var invoice in paymentData.Invoices)
             {
-                var invoicesViewModels = (PaymentInvoiceViewModelV2)invoice;
+                var document = (PaymentInvoiceViewModelV2)invoice;
                 var surchargeAmount = invoice.Surcharge;
 
                 if (surchargeAmount > decimal.Zero)
                 {
                     if (setup.Current?.CtpSurchargeItemID is null)
                     {
-                        PXTrace.WriteError("Surcharge Item is not configured on ClickToPay Setup");
-                        throw new PXException("Surcharge Item is not configured on ClickToPay Setup");
+                        PXTrace.WriteError(CTPMessages.SurchargeItemNotConfigured);
+                        throw new PXException(CTPMessages.SurchargeItemNotConfigured);
                     }
 
-                    CreateARInvoice(invoicesViewModels.InvoiceId, payment.CustomerID, invoicesViewModels.Surcharge,
-                        invoicesViewModels.DocumentType,
+                    CreateARInvoice(document.InvoiceId, payment.CustomerID, document.Surcharge,
+                        document.DocumentType,
                         arInvoiceEntry, paymentData.Currency, payment.Id);
                     payment.Amount = payment.Amount - surchargeAmount;
                 }
                 else
                 {
-                    PXTrace.WriteInformation("Surcharge amount for document {0} is less than or equal to zero",
+                    PXTrace.WriteInformation(CTPMessages.SurchargeAmountForDocument_0_IsLessThanOrEqualToZero,
                         invoice.InvoiceId);
                 }
                 
@@ -500,7 +494,7 @@ namespace JalleLia
             }
             stopwatch.Stop();
             
-            PXTrace.WriteInformation("Surcharge Invoice for Transaction ID {0} with document number {1} finished in {2} Seconds",payment.GarmenixTransactionID,payment.Invoices, stopwatch.Elapsed.TotalSeconds);
+            PXTrace.WriteInformation(CTPMessages.SurchargeInvoiceForTransactionID_0_WithDocumentNumber_1_FinishedIn_2_Seconds,payment.GarmenixTransactionID,payment.Invoices, stopwatch.Elapsed.TotalSeconds);
         }
 
         private void CreateARInvoice(string documentNbr, int? customerId, decimal? surchargeAmount, string documentType,
@@ -530,8 +524,8 @@ namespace JalleLia
             }
             if (inserted?.RefNbr == null)
             {
-                PXTrace.WriteError("The ARInvoice record failed to insert into the ARInvoice view");
-                throw new PXException("The ARInvoice record failed to insert into the ARInvoice view");
+                PXTrace.WriteError(CTPMessages.TheARInvoiceRecordFailedToInsertIntoTheARInvoiceView);
+                throw new PXException(CTPMessages.TheARInvoiceRecordFailedToInsertIntoTheARInvoiceView);
             }
             //Create the ARTran
             var arTran = new ARTran
@@ -545,11 +539,10 @@ namespace JalleLia
             var tran = arInvoiceEntry.Transactions.Insert(arTran);
             if (tran == null)
             {
-                PXTrace.WriteError("The ARInvoice record failed to insert into the ARTran view");
-                throw new PXException("The ARInvoice record failed to insert into the ARTran view");
+                PXTrace.WriteError(CTPMessages.TheARInvoiceRecordFailedToInsertIntoTheARTranView);
+                throw new PXException(CTPMessages.TheARInvoiceRecordFailedToInsertIntoTheARTranView);
             }
-            var arInvoiceExtendedData = arInvoiceEntry.CurrentDocument.Current;
-            var ctpArInvoiceExt = arInvoiceExtendedData.GetExtension<CTPARInvoiceExt>();
+            var ctpArInvoiceExt = arInvoiceEntry.CurrentDocument.Current.GetExtension<CTPARInvoiceExt>();
             ctpArInvoiceExt.UsrCTPDocRefNbr = documentNbr;
             arInvoiceEntry.Persist();
         }
@@ -559,12 +552,12 @@ namespace JalleLia
             string paymentMethod = null;
             switch (documentType)
             {
-                case "SalesOrder":
+                case CTPMessages.SalesOrder:
                     paymentMethod = ((SOOrder)PXSelectReadonly<SOOrder,
                             Where<SOOrder.orderNbr, Equal<P.AsString>>>
                             .Select(this, documentNbr).FirstOrDefault()).PaymentMethodID;
                     break;
-                case "Invoice":
+                case CTPMessages.Invoice:
                     paymentMethod = ((ARInvoice)PXSelectReadonly<ARInvoice,
                             Where<ARInvoice.refNbr, Equal<P.AsString>>>
                             .Select(this, documentNbr).FirstOrDefault()).PaymentMethodID;

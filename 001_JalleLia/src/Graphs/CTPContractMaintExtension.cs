@@ -44,8 +44,8 @@ namespace JalleLia.Graphs
 
 			PXLongOperation.StartOperation(this, delegate ()
 			{
-				var reg = PXGraph.CreateInstance<ARInvoiceEntry>();
-				var ext = reg.GetExtension<CTPARInvoiceEntry_Extension>();
+				var invoiceEntry = PXGraph.CreateInstance<ARInvoiceEntry>();
+				var ext = invoiceEntry.GetExtension<CTPARInvoiceEntry_Extension>();
 				Dictionary<String, Exception> processingError = new Dictionary<string, Exception>();
 				foreach (var arInvoice in invoices)
 				{
