@@ -37,13 +37,13 @@ namespace PX.Objects.AR
     {
       switch (ardoc.DocType)
       {
-        case "PMT":
+        case ARDocType.Payment:
           CTPARPaymentEntry_Extension.ProcessClickToPayPayment(ardoc, isaborted);
           break;
-        case "CRM":
+        case ARDocType.CreditMemo:
           CTPARInvoiceEntry_Extension.ProcessClickToPayInvoice(ardoc, isaborted);
           break;
-        case "INV":
+        case ARDocType.Invoice:
           CTPARInvoiceEntry_Extension.ProcessBulkClickToPayInvoice(ardoc, isaborted);
           break;
         default:

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using Zaldetia.ClickToPay.Api.Client.ViewModels;
 using JalleLia;
-using JalleLia;
 using JalleLia.Document;
 using JalleLia.Document.Wrappers;
 using PX.Common;
@@ -21,7 +20,6 @@ using PX.Objects.SO;
 using PX.Objects.TX;
 using Customer = PX.Objects.AR.Customer;
 using Location = PX.Objects.CR.Location;
-using InvoiceStatus = PX.Objects.AR.ARDocStatus;
 using System.Web.Http;
 using System.Web.Http.Description;
 
@@ -44,7 +42,7 @@ namespace PX.Objects.AR
                                 And2<Where<ARInvoice.origModule, Equal<BatchModule.moduleAR>, Or<ARInvoice.origModule, Equal<BatchModule.moduleEP>, Or<ARInvoice.released, Equal<True>>>>,
                                 And<Where<Customer.bAccountID, IsNull,
                                     Or<Match<Customer, Current<AccessInfo.userName>>>>>>>> Document;
-        private const string CRM = "CRM";
+        private const string CRM = ARDocType.CreditMemo;
         private bool persistRoutineIsActive;
         public delegate void PersistDelegate();
 
@@ -185,9 +183,9 @@ namespace PX.Objects.AR
 
         private bool IsInvoiceReadyForClickToPayKey(ARInvoice invoice, CTPARInvoiceExt invoiceExt)
         {
-            Numbering d = CTPNumbering.Select("ARINVOICE").FirstOrDefault();
+            Numbering numbering = CTPNumbering.Select("ARINVOICE").FirstOrDefault();
 
-            return invoice.RefNbr != d?.NewSymbol &&
+            return invoice.RefNbr != numbering?.NewSymbol &&
                    (invoiceExt.UsrCTPKey == constClickToPayKeyInProgress ||
                     invoiceExt.UsrCTPKey == "Error Getting CTPKey");
         }
@@ -195,11 +193,11 @@ namespace PX.Objects.AR
 
         #region Private Methods
 
-        private bool taxCodeMatch(TaxZone taxZone, string taxZoneID)
+        private bool TaxZoneMatches(TaxZone taxZone, string taxZoneID)
             => taxZone.TaxZoneID == taxZoneID;
 
         private bool IsAvalaraTaxActive(ARInvoice invoice)
-            => CTPTaxZone.Select().FirstTableItems.Any(taxZone => taxCodeMatch(taxZone, invoice.TaxZoneID) && taxZone.IsExternal == true);
+            => CTPTaxZone.Select().FirstTableItems.Any(taxZone => TaxZoneMatches(taxZone, invoice.TaxZoneID) && taxZone.IsExternal == true);
 
         public static bool IsCustomerSignedUpForClickToPay(PXGraph graph, int? customerID, CTPSetup setup)
         {
@@ -271,9 +269,7 @@ namespace PX.Objects.AR
         {
             CTPAcumatica ctp = CTPAcumatica.Create(graph);
             var invoiceWrapper = new CTPArInvoiceWrapper(invoice, new CTPArPaymentCreator(null), graph);
-            var response = ctp.UpsertCtpInvoice(invoiceWrapper);
-
-            return response;
+            return ctp.UpsertCtpInvoice(invoiceWrapper);
         }
 
         public void ReleaseProcess(List<ARRegister> list)
@@ -300,8 +296,8 @@ namespace PX.Objects.AR
                 {
                     PXTrace.WriteError(e);
                     PXTrace.WriteWarning("An Error Occured Trying To Send The Invoice {0} To The ClickToPay Server ", doc?.RefNbr);
-                    ARInvoice invoiceNoNRefNbr = PXSelect<ARInvoice, Where<ARInvoice.docType, Equal<Required<ARInvoice.docType>>, And<ARInvoice.refNbr, Equal<Required<ARInvoice.refNbr>>>>>.Select(Base, doc.DocType, doc.RefNbr);
-                    SetCtpSyncIssueFlag(invoiceNoNRefNbr, true);
+                    ARInvoice invoice = PXSelect<ARInvoice, Where<ARInvoice.docType, Equal<Required<ARInvoice.docType>>, And<ARInvoice.refNbr, Equal<Required<ARInvoice.refNbr>>>>>.Select(Base, doc.DocType, doc.RefNbr);
+                    SetCtpSyncIssueFlag(invoice, true);
                 }
             }
         }
@@ -384,11 +380,11 @@ namespace PX.Objects.AR
                     Amount = arAdjust.AdjAmt.GetValueOrDefault()
                 };
 
-                LogExternalPaymentResponseViewModel result1 = ctp.Client.LogExternalPayment(req);
+                LogExternalPaymentResponseViewModel response = ctp.Client.LogExternalPayment(req);
                 PXTrace.WriteVerbose(
                     "Balance Adjustment Sent to Click to Pay for invoice:{0}\r\nClickToPay key:{1}\r\nOutstandingAmount:{2}",
                     invoice.RefNbr, invoiceExt.UsrCTPKey,
-                    result1.OutstandingAmount);
+                    response.OutstandingAmount);
             }
         }
 
@@ -397,10 +393,10 @@ namespace PX.Objects.AR
         {
             AssertBalanceMatchesCTP();
             ARInvoice invoice = Base.Document.Current;
-            var rowUpdated = PXCache<ARInvoice>.GetExtension<CTPARInvoiceExt>(invoice);
+            var invoiceExt = PXCache<ARInvoice>.GetExtension<CTPARInvoiceExt>(invoice);
 
             string ctpHostName = CTPSetupData.Current.CtpPortalUrl;
-            string url = $"{ctpHostName}?code={rowUpdated.UsrCTPKey}";
+            string url = $"{ctpHostName}?code={invoiceExt.UsrCTPKey}";
             throw new PXRedirectToUrlException(url, "Navigate to ClickToPay");
         }
 
@@ -425,8 +421,8 @@ namespace PX.Objects.AR
         public void ReverseInvoiceCredits(ARInvoice invoice)
         {
             QueryInvoiceResponseViewModel ctpInvoice = GetInvoiceCreditsFromCTP(invoice);
-            List<LogExternalPaymentRequestViewModel> externalPaymentRequestRequests = GetPaymentsForReversal(invoice, ctpInvoice);
-            SendPaymentDataToClickToPay(externalPaymentRequestRequests);
+            List<LogExternalPaymentRequestViewModel> externalPaymentRequests = GetPaymentsForReversal(invoice, ctpInvoice);
+            SendPaymentDataToClickToPay(externalPaymentRequests);
         }
 
         public List<LogExternalPaymentRequestViewModel> GetPaymentsForReversal(ARInvoice invoice, QueryInvoiceResponseViewModel ctpInvoiceResponse)
@@ -462,36 +458,31 @@ namespace PX.Objects.AR
 
         private static LogExternalPaymentRequestViewModel GenerateLogExternalPaymentRequest(ARInvoice invoice, long paymentId, decimal? amount)
         {
-            var request = new LogExternalPaymentRequestViewModel
+            return new LogExternalPaymentRequestViewModel
             {
                 CustomerId = invoice.CustomerID.ToString(),
                 InvoiceId = invoice.RefNbr,
                 PaymentId = Convert.ToInt32(paymentId),
                 Amount = Convert.ToDecimal(amount)
             };
-
-            return request;
         }
 
         private QueryInvoiceResponseViewModel GetInvoiceCreditsFromCTP(ARInvoice invoice)
         {
             var ctp = CTPAcumatica.Create(Base);
-            QueryInvoiceResponseViewModel response = ctp.GetInvoiceDetail(invoice.RefNbr, invoice.CustomerID.GetValueOrDefault());
-
-            return response;
+            return ctp.GetInvoiceDetail(invoice.RefNbr, invoice.CustomerID.GetValueOrDefault());
         }
 
         private static LogExternalPaymentResponseViewModel SendPaymentDataToClickToPay(LogExternalPaymentRequestViewModel request)
         {
             PXGraph graph = PXGraph.CreateInstance<ARPaymentEntry>();
             CTPAcumatica ctp = CTPAcumatica.Create(graph);
-            LogExternalPaymentResponseViewModel response = ctp.LogExternalPayment(request);
-            return response;
+            return ctp.LogExternalPayment(request);
         }
 
-        private static void SendPaymentDataToClickToPay(List<LogExternalPaymentRequestViewModel> externalPaymentRequestRequests)
+        private static void SendPaymentDataToClickToPay(List<LogExternalPaymentRequestViewModel> externalPaymentRequests)
         {
-            foreach (LogExternalPaymentRequestViewModel request in externalPaymentRequestRequests)
+            foreach (LogExternalPaymentRequestViewModel request in externalPaymentRequests)
             {
                 SendPaymentDataToClickToPay(request);
             }
@@ -502,7 +493,6 @@ namespace PX.Objects.AR
 
         private void InvokeSyncronization()
         {
-            ARInvoiceEntry graph = Base;
             ARInvoice invoice = Base.CurrentDocument.Current;
 
             if (IsNewInvoice(invoice.RefNbr)) return;
@@ -512,7 +502,7 @@ namespace PX.Objects.AR
 
             if (IsInvoiceTypeThatNeedsToBeSentToClickToPay(invoice))
             {
-                CreateInvoiceResponseViewModel response = SendSyncClickToPayInvoice(graph, invoice);
+                CreateInvoiceResponseViewModel response = SendSyncClickToPayInvoice(Base, invoice);
 
                 if (response == null)
                     throw new PXException("The " + nameof(cTPSyncClickToPayInvoice) +
@@ -552,7 +542,7 @@ namespace PX.Objects.AR
 
                 ReverseInvoiceCredits(invoice);
             }
-            else if(invoice.Status == InvoiceStatus.Balanced)
+            else if(invoice.Status == ARDocStatus.Balanced)
             {
                 throw new PXException("The Document Needs To Be Released Before It Can Be Synced");
             }
@@ -582,7 +572,7 @@ namespace PX.Objects.AR
 
         public bool IsInvoiceTypeThatNeedsToBeSentToClickToPay(ARInvoice invoice)
         {
-            if( invoice.Status == InvoiceStatus.Balanced)
+            if( invoice.Status == ARDocStatus.Balanced)
                 return false;
 
             return invoice.DocType != CRM ;
@@ -617,8 +607,7 @@ namespace PX.Objects.AR
 
         private static CTPArInvoiceWrapper GetInvoiceWrapper(ARInvoiceEntry graph, ARInvoice invoice)
         {
-            CTPArInvoiceWrapper arInvoice = new CTPArInvoiceWrapper(invoice, new CTPArPaymentCreator(null), graph);
-            return arInvoice;
+            return new CTPArInvoiceWrapper(invoice, new CTPArPaymentCreator(null), graph);
         }
         
         private static void SendInvoiceDetailToClickToPay(ARInvoiceEntry graph, ARInvoice invoice)

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using Zaldetia.ClickToPay.Api.Client.ViewModels;
 using JalleLia;
-using JalleLia;
 using PX.Data;
 using PX.Data.BQL;
 using PX.Data.BQL.Fluent;
@@ -129,10 +128,10 @@ namespace PX.Objects.AR
 
         }
 
-        private  List<SOAdjust> GetSoAdjustmentsByAdjgOrderNbr(string adjgOrderNbr)
+        private  List<SOAdjust> GetSoAdjustmentsByAdjgRefNbr(string adjgRefNbr)
         {
             
-            PXResultset<SOAdjust> soAdjustments = PXSelect<SOAdjust, Where<SOAdjust.adjgRefNbr, Equal<@P.AsString>>>.Select(Base,adjgOrderNbr);
+            PXResultset<SOAdjust> soAdjustments = PXSelect<SOAdjust, Where<SOAdjust.adjgRefNbr, Equal<@P.AsString>>>.Select(Base,adjgRefNbr);
             return ConvertAdjustmentsToList(soAdjustments);
         }
 
@@ -163,9 +162,8 @@ namespace PX.Objects.AR
         private  List<SoOrderPayments> GetOrderPaymentsFromVoidTarget()
         {
             var origRefNbr = Base.CurrentDocument.Current.OrigRefNbr;
-            var soAdjustments = GetSoAdjustmentsByAdjgOrderNbr(origRefNbr);
-            var orderPayments = GetOrderPayments(soAdjustments);
-            return orderPayments;
+            var soAdjustments = GetSoAdjustmentsByAdjgRefNbr(origRefNbr);
+            return GetOrderPayments(soAdjustments);
         }
 
         private void ReverseVoidExternalSalesOrderPayment(List<SoOrderPayments> orderPayments)
@@ -212,8 +210,8 @@ namespace PX.Objects.AR
            
             foreach (var adjust in adjustments)
             {
-                var payment =orderPayments?.Where(x=>x.OrderNbr==adjust.AdjdOrderNbr);
-                if (payment == null || !payment.Any())
+                var matchingPayments =orderPayments?.Where(x=>x.OrderNbr==adjust.AdjdOrderNbr);
+                if (matchingPayments == null || !matchingPayments.Any())
                     continue;
                 adjust.GetExtension<CTPSoAdjustExt>().UsrCTPSyncedWithClickToPay = true;
                 Base.SOAdjustments.Cache.Update(adjust);
@@ -235,19 +233,19 @@ namespace PX.Objects.AR
             }
             var listArRegister = ConvertBaseMethodListToArRegisterList(listBaseMethod);
             // This payment can be applied to multiple invoices. 
-            var externalPaymentRequestRequests = GetListOfExternalPaymentRequests(listArRegister);
-            if (externalPaymentRequestRequests.Count == 0)
+            var externalPaymentRequests = GetListOfExternalPaymentRequests(listArRegister);
+            if (externalPaymentRequests.Count == 0)
                 return;
             var graph = PXGraph.CreateInstance<ARPaymentEntry>();
             PXLongOperation.StartOperation(graph, () =>
             {
                 try
                 {
-                    SendInvoicePaymentDataToClickToPay(externalPaymentRequestRequests, listArRegister);
+                    SendInvoicePaymentDataToClickToPay(externalPaymentRequests, listArRegister);
                 }
                 catch (Exception excp)
                 {
-                    SetInvoiceWithCtpSyncErrorFlag(externalPaymentRequestRequests);
+                    SetInvoiceWithCtpSyncErrorFlag(externalPaymentRequests);
                 }
             });
         }
@@ -289,13 +287,13 @@ namespace PX.Objects.AR
 
         private string EndPointRoot => CTPSetup.Current.CtpUrl;
 
-        private void SetInvoiceWithCtpSyncErrorFlag(List<LogExternalPaymentRequestViewModel> externalPaymentRequestRequests)
+        private void SetInvoiceWithCtpSyncErrorFlag(List<LogExternalPaymentRequestViewModel> externalPaymentRequests)
         {
             var graph = PXGraph.CreateInstance<ARInvoiceEntry>();
             var invoiceExtMaint = graph.GetExtension<CTPARInvoiceEntry_Extension>();
-            foreach (var externalPaymentRequestRequest in externalPaymentRequestRequests)
+            foreach (var externalPaymentRequest in externalPaymentRequests)
             {
-                SetInvoiceWithCtpSyncErrorFlag(externalPaymentRequestRequest.InvoiceId, invoiceExtMaint);
+                SetInvoiceWithCtpSyncErrorFlag(externalPaymentRequest.InvoiceId, invoiceExtMaint);
             }
             
 
@@ -317,13 +315,12 @@ namespace PX.Objects.AR
         private List<LogExternalPaymentRequestViewModel> GetListOfExternalPaymentRequests(IEnumerable listBaseMethod)
         {
             var listArRegister = ConvertBaseMethodListToArRegisterList(listBaseMethod);
-            var externalPaymentRequestRequests = GetListOfExternalPaymentRequests(listArRegister);
-            return externalPaymentRequestRequests;
+            return GetListOfExternalPaymentRequests(listArRegister);
         }
 
         public List<LogExternalPaymentRequestViewModel> GetListOfExternalPaymentRequests(List<ARRegister> listArRegister)
         {
-            var externalPaymentRequestRequests = new List<LogExternalPaymentRequestViewModel>();
+            var externalPaymentRequests = new List<LogExternalPaymentRequestViewModel>();
             foreach (var arRegister in listArRegister)
             {
                 try
@@ -358,7 +355,7 @@ namespace PX.Objects.AR
                                     Amount = adjust.AdjAmt.Value,
                                     ReferenceNumber = refNbr
                                 };
-                                externalPaymentRequestRequests.Add(externalPaymentRequest);
+                                externalPaymentRequests.Add(externalPaymentRequest);
                             }
                             else
                             {
@@ -373,14 +370,14 @@ namespace PX.Objects.AR
                 }
             }
 
-            return externalPaymentRequestRequests;
+            return externalPaymentRequests;
         }
         #endregion
         #region Actions
-        public static void SendInvoicePaymentDataToClickToPay(List<LogExternalPaymentRequestViewModel> externalPaymentRequestRequests
+        public static void SendInvoicePaymentDataToClickToPay(List<LogExternalPaymentRequestViewModel> externalPaymentRequests
             ,List<ARRegister> registerList=null)
         {
-            foreach (var request in externalPaymentRequestRequests)
+            foreach (var request in externalPaymentRequests)
             {
                 var register = registerList.Where(x => x.RefNbr == request?.ReferenceNumber).FirstOrDefault();
                 var response = SendInvoicePaymentDataToClickToPay(request, register);
@@ -402,19 +399,17 @@ namespace PX.Objects.AR
             {
                 return null;
             }
-            var response = ctpAcumatica.Client.LogExternalPayment(request);
-            return response;
+            return ctpAcumatica.Client.LogExternalPayment(request);
         }
 
         private static bool IsEligibleForExternalPayment(ARRegister register)
         {
             var customerGraph = (CustomerMaint) PXGraph.CreateInstance(typeof(CustomerMaint));
-            var custGraph = customerGraph;
             var customer = (Customer)PXSelect<Customer,
                 Where<Customer.bAccountID, Equal<Required<Customer.bAccountID>>>>.Select(customerGraph,
                 register.CustomerID);
             var custExt = customer.GetExtension<CTPCustomerExt>();
-            bool isConfiguredForCtp = IsConfiguredForClickToPay(custGraph, custExt);
+            bool isConfiguredForCtp = IsConfiguredForClickToPay(customerGraph, custExt);
             return isConfiguredForCtp;
         }
 
@@ -427,12 +422,11 @@ namespace PX.Objects.AR
         private static bool IsEligibleForExternalPayment(LogExternalPaymentRequestViewModel request)
         {
             var customerGraph = (CustomerMaint) PXGraph.CreateInstance(typeof(CustomerMaint));
-            var custGraph = customerGraph;
             var customer = (Customer)PXSelect<Customer,
                 Where<Customer.bAccountID, Equal<Required<Customer.bAccountID>>>>.Select(customerGraph,
                 request.CustomerId);
             var custExt = customer.GetExtension<CTPCustomerExt>();
-            bool isConfiguredForCtp = IsConfiguredForClickToPay(custGraph, custExt);
+            bool isConfiguredForCtp = IsConfiguredForClickToPay(customerGraph, custExt);
             return isConfiguredForCtp;
         }
 
@@ -522,7 +516,7 @@ namespace PX.Objects.AR
                 var response = CtpAcumatica.ReversePayment(id);
 
                 PXTrace.WriteVerbose("Reversing ClickToPay for id {0} \r\nreturned status{1} \r\nmessage:{2}", id, response.StatusCode, response.ErrorMessage);
-                if (response.StatusClassCode != 1)
+                if (response.StatusClassCode != StausClassCode.Success)
                 {
                     throw new PXException("Reverse Payment for id {0} failed. Status:{1} message:{2}", id, response.StatusCode, response.ErrorMessage);
                 }
@@ -537,13 +531,13 @@ namespace PX.Objects.AR
         #region Release Page
         public static void ProcessClickToPayPayment(ARRegister ardoc,bool isaborted)
         {
-            var graph = (CTPARPaymentEntry_Extension) PXGraph.CreateInstance<ARPaymentEntry>().GetExtension<CTPARPaymentEntry_Extension>();
+            var graphExt = PXGraph.CreateInstance<ARPaymentEntry>().GetExtension<CTPARPaymentEntry_Extension>();
 
-            var arRegister = CastArRegisterToArPayment(graph.Base, ardoc);
-            graph.Base.Document.Current=arRegister;
-            var arRegisters = new List<ARRegister>{arRegister};
+            var payment = CastArRegisterToArPayment(graphExt.Base, ardoc);
+            graphExt.Base.Document.Current=payment;
+            var arRegisters = new List<ARRegister>{payment};
            
-             graph.ClickToPayReleaseFunctions(arRegisters);
+             graphExt.ClickToPayReleaseFunctions(arRegisters);
             
         }
 
@@ -572,25 +566,24 @@ namespace PX.Objects.AR
 
         private static List<ARRegister> ConvertResultSetToArRegisterList(ARPayment arPayment)
         {
-            var listArRegister = new List<ARRegister> {arPayment};
-            return listArRegister;
+            return new List<ARRegister> {arPayment};
         }
 
         private static void SendPaymentDataToClickToPay(List<ARRegister> arRegisterList, CTPARPaymentEntry_Extension graphExt)
         {
-            List<LogExternalPaymentRequestViewModel> externalPaymentRequestRequests = graphExt.GetListOfExternalPaymentRequests(arRegisterList);
-            SendInvoicePaymentDataToClickToPay(externalPaymentRequestRequests, arRegisterList);
+            List<LogExternalPaymentRequestViewModel> externalPaymentRequests = graphExt.GetListOfExternalPaymentRequests(arRegisterList);
+            SendInvoicePaymentDataToClickToPay(externalPaymentRequests, arRegisterList);
         }
 
-        private static bool IsClickToPayActiveForCustomer(CTPARPaymentEntry_Extension graph)
+        private static bool IsClickToPayActiveForCustomer(CTPARPaymentEntry_Extension graphExt)
         {
             
-            if (graph == null)
+            if (graphExt == null)
                 return false;
-            var custExt = graph.Base?.customer?.Current?.GetExtension<CTPCustomerExt>();
+            var custExt = graphExt.Base?.customer?.Current?.GetExtension<CTPCustomerExt>();
             if (custExt == null)
                 return false;
-            var ctpSetup = graph.CTPSetup?.Current;
+            var ctpSetup = graphExt.CTPSetup?.Current;
 
             return (ctpSetup != null && CTPCustomerMaintExt.IsConfiguredForClickToPay(custExt, ctpSetup));
         }
@@ -603,9 +596,8 @@ namespace PX.Objects.AR
         {
             if (register == null || response == null || response?.Id==null )
                 return;
-            var paymentEntryGraph = PXGraph.CreateInstance(typeof(ARPaymentEntry));
-            ARPaymentEntry graph = (ARPaymentEntry)paymentEntryGraph;
-            ((ARPaymentEntry)paymentEntryGraph).CurrentDocument.Current=(ARPayment)register;
+            ARPaymentEntry graph = (ARPaymentEntry)PXGraph.CreateInstance(typeof(ARPaymentEntry));
+            graph.CurrentDocument.Current=(ARPayment)register;
             try
             {
                 graph.Document.Cache

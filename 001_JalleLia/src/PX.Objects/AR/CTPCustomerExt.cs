@@ -13,10 +13,10 @@ namespace PX.Objects.AR
 
         #region UsrCTPCustOptInOut
         [PXDBString(1, IsUnicode = true)]
-        [PXDefault("D", PersistingCheck = PXPersistingCheck.Nothing)]
+        [PXDefault(CTPOptInOut.Default, PersistingCheck = PXPersistingCheck.Nothing)]
         [PXUIField(DisplayName = "ClickToPay Opt In/Out")]
         [PXStringList(
-                new string[] { "O", "I", "D" }, 
+                new string[] { CTPOptInOut.OptOut, CTPOptInOut.OptIn, CTPOptInOut.Default }, 
                 new string[] { "Customer Opt Out", "Customer Opt In", "Default" }
             )]
         public string UsrCTPCustOptInOut { get; set; }
@@ -25,9 +25,9 @@ namespace PX.Objects.AR
 
         #region UsrCTPSoBehavior
         [PXDBString(1, IsUnicode = true)]
-        [PXDefault("D", PersistingCheck = PXPersistingCheck.Nothing)]
+        [PXDefault(CTPSoBehavior.Default, PersistingCheck = PXPersistingCheck.Nothing)]
         [PXUIField(DisplayName = "ClickToPay Sales Order Behavior")]
-        [PXStringList(new string[]{ "D", "N", "A", "S" }, new string[]{ "Default", "None", "Authorize", "Sale" } )]
+        [PXStringList(new string[]{ CTPSoBehavior.Default, CTPSoBehavior.None, CTPSoBehavior.Authorize, CTPSoBehavior.Sale }, new string[]{ "Default", "None", "Authorize", "Sale" } )]
         public string UsrCTPSoBehavior { get; set; }
 
         public abstract class usrCTPSoBehavior : PX.Data.BQL.BqlString.Field<usrCTPSoBehavior> { }

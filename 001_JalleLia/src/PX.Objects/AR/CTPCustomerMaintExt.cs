@@ -2,7 +2,6 @@ using System;
 using Zaldetia.ClickToPay.Api.Client;
 using Zaldetia.ClickToPay.Api.Client.ViewModels;
 using JalleLia;
-using JalleLia;
 using Newtonsoft.Json.Linq;
 using PX.Data;
 using PX.Data.BQL;
@@ -96,9 +95,7 @@ namespace PX.Objects.AR
       get
       {
         CTPCustomerExt customerExtension = Base.CurrentCustomer.Current.GetExtension<CTPCustomerExt>();
-        string customerLinkUrl = customerExtension.UsrCTPCustomerLink;
-
-        return customerLinkUrl;
+        return customerExtension.UsrCTPCustomerLink;
       }
     }
 
@@ -131,9 +128,7 @@ namespace PX.Objects.AR
     {
       cTPSyncClickToPayCustomer();
 
-      string customerLinkUrl = CTPCustomerLinkUrl;
-
-      throw new PXRedirectToUrlException(customerLinkUrl, "Navigate to ClickToPay");
+      throw new PXRedirectToUrlException(CTPCustomerLinkUrl, "Navigate to ClickToPay");
     }
 
     [PXButton()]
@@ -177,10 +172,10 @@ namespace PX.Objects.AR
         CustomerCode = CustomerCode.ToString(),
       };
       var queryCustomerResponseViewModel = ctpAcumatica.Client.QueryCustomer(queryCustomerRequestViewModel);
-      var guid = queryCustomerResponseViewModel?.Customer == null && queryCustomerResponseViewModel.StatusCode == 50006m ? string.Empty : queryCustomerResponseViewModel.Customer?.Guid;
+      var guid = queryCustomerResponseViewModel?.Customer == null && queryCustomerResponseViewModel.StatusCode == (decimal)CTPResponseStatus.Customer_Does_Not_Exist ? string.Empty : queryCustomerResponseViewModel.Customer?.Guid;
 
-      if (queryCustomerResponseViewModel.StatusCode != 10000m
-        && queryCustomerResponseViewModel.StatusCode != 50006m)
+      if (queryCustomerResponseViewModel.StatusCode != StatusCodes.Success
+        && queryCustomerResponseViewModel.StatusCode != (decimal)CTPResponseStatus.Customer_Does_Not_Exist)
       {
         throw new PXException("Error: " + queryCustomerResponseViewModel.ErrorMessage);
       }
@@ -216,14 +211,12 @@ namespace PX.Objects.AR
           },
         };
 
-        var noGuid = string.IsNullOrEmpty(guid);
-        if (noGuid)
+        if (string.IsNullOrEmpty(guid))
         {
           fullCustomerVm.CompanyCode = CompanyCode;
         }
 
-        var hasGuid = !string.IsNullOrEmpty(guid);
-        if (hasGuid)
+        if (!string.IsNullOrEmpty(guid))
         {
           fullCustomerVm.Guid = guid;
         }
@@ -245,8 +238,8 @@ namespace PX.Objects.AR
           customerResponseViewModel = ctpAcumatica.Client.CreateCustomer(createCustomerRequestViewModel);
         }
 
-        bool isSuccessOrderCreation = customerResponseViewModel.StatusCode == 10000m;
-        if (isSuccessOrderCreation == false)
+        bool isSuccess = customerResponseViewModel.StatusCode == StatusCodes.Success;
+        if (isSuccess == false)
         {
           throw new PXException("Error: " + customerResponseViewModel.ErrorMessage);
         }
@@ -282,8 +275,7 @@ namespace PX.Objects.AR
         $"\r\n    \"expiration\": \"{GetCustomerLinkExpirationDate:yyyy-MM-dd}\"" +
         "\r\n}\r\n\r\n", ParameterType.RequestBody);
       IRestResponse response = client.Execute(request);
-      var custLinkResponse = JObject.Parse(response.Content);
-      return custLinkResponse;
+      return JObject.Parse(response.Content);
     }
 
     private bool isDirectCreateLinkCall()
@@ -327,10 +319,10 @@ namespace PX.Objects.AR
 
       switch (customerExt.UsrCTPCustOptInOut)
       {
-        case "O":
+        case CTPOptInOut.OptOut:
           return false;
-        case "D":
-          if ( ctpSetup.DefaultCustOptInOut == "O" )
+        case CTPOptInOut.Default:
+          if ( ctpSetup.DefaultCustOptInOut == CTPOptInOut.OptOut )
             return false;
           break;
       }
@@ -348,15 +340,15 @@ namespace PX.Objects.AR
       
       switch (customerExt?.UsrCTPSoBehavior)
       {
-        case "N":
+        case CTPSoBehavior.None:
           return false;
-        case "A":
-        case "S":
+        case CTPSoBehavior.Authorize:
+        case CTPSoBehavior.Sale:
           return true;
-        case "D":
-          if (ctpSetup.DefaultSoBehavior == "N")
+        case CTPSoBehavior.Default:
+          if (ctpSetup.DefaultSoBehavior == CTPSoBehavior.None)
             return false;
-          else if (ctpSetup.DefaultSoBehavior == "A" || ctpSetup.DefaultSoBehavior == "S")
+          else if (ctpSetup.DefaultSoBehavior == CTPSoBehavior.Authorize || ctpSetup.DefaultSoBehavior == CTPSoBehavior.Sale)
             return true;
           break;
       }
