@@ -145,7 +145,7 @@ namespace JalleLia
         
         public PaymentViewModel GetPaymentRecord(long clickToPayTransactionKey)
         {
-            PXTrace.WriteInformation(CTPMessages.GettingClickToPayPaymentGorKey_0_, clickToPayTransactionKey);
+            PXTrace.WriteInformation(CTPMessages.GettingClickToPayPaymentForKey_0_, clickToPayTransactionKey);
             var response = CheckForNewPaymentsHelper(1, r =>
             {
                 r.CompanyId = PXInstanceHelper.CurrentCompany.ToString();

@@ -152,7 +152,7 @@ namespace JalleLia
 
             try
             {
-                invoiceMaintExt.InvokeSyncronization(arInvoice);
+                invoiceMaintExt.InvokeSynchronization(arInvoice);
 
                 PXProcessing<ARInvoice>.SetInfo(arInvoiceList.IndexOf(arInvoice), $"Invoice {arInvoice.RefNbr} synchronized");
                 int throttleTime = ctpSetup.BulkInvoiceReleaseThrottleValue.GetValueOrDefault();

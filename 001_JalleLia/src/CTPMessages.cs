@@ -16,7 +16,7 @@ namespace JalleLia
         public const string ErrorGettingCTPKey = "Error Getting CTPKey";
         public const string DocType_0_IsNotSupportedWithClickToPay = "DocType {0} is not supported with ClickToPay";
         public const string UpdateDatabaseEventSettingAllExistingCustomersToUseDefaultCTPOptInOutIfNeverInitialized = "UpdateDatabase Event: Setting All Existing Customers to use Default CTPOptInOut if never initialized";
-        public const string GettingClickToPayPaymentGorKey_0_ = "Getting ClickToPay payment for Key:{0}";
+        public const string GettingClickToPayPaymentForKey_0_ = "Getting ClickToPay payment for Key:{0}";
         public const string AnExceptionOccuredWhenAttemptingToProcessPaymentToDB__Transaction_0__Message_1_ = "An Exception Occured when attempting to process Payment to DB.\n\rTransaction:{0}\n\rMessage:{1}";
         public const string TheEndpointNeedsToBeInitializedBeforeClientAPICanBeSetUp = "The Endpoint needs to be initialized before ClientAPI can be set up";
         public const string PaymentWrittenToSystem_0_ProceedingToMarkClickToPayAsPaid = "Payment Written to system {0}\n\rProceeding to mark ClickToPay as Paid";

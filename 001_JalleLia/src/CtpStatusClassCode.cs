@@ -2,7 +2,7 @@ using Zaldetia.ClickToPay.Api.Client.ViewModels;
 
 namespace JalleLia
 {
-	public static class StausClassCode
+	public static class CtpStatusClassCode
 	{
 		public const int Success = (int)StatusClassCode.Success;
 	}

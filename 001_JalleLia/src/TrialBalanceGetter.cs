@@ -24,7 +24,7 @@ namespace JalleLia
         public string ReferenceValue { get; set; }
     }
 
-    public class CtpTrialBalanceInvReponse
+    public class CtpTrialBalanceInvResponse
     {
         public List<CtpTrialBalanceDocument> Documents { get; set; }
         public dynamic ClickToPayLinkCode { get; set; }
@@ -151,7 +151,7 @@ namespace JalleLia
             return Newtonsoft.Json.JsonConvert.DeserializeObject<CtpTrialBalanceResponse>(response.Content);
         }
 
-        public CtpTrialBalanceInvReponse RemoveCTPInvoice(string companyId, string customerId, string invoiceId, CtpTrialBalanceType trialBalanceType)
+        public CtpTrialBalanceInvResponse RemoveCTPInvoice(string companyId, string customerId, string invoiceId, CtpTrialBalanceType trialBalanceType)
         {
             var client = new RestSharp.RestClient(CTPSetup.CtpUrl + (trialBalanceType == CtpTrialBalanceType.SalesOrder ? "/so/update" : $"/invoices/update"))
             {
@@ -179,7 +179,7 @@ namespace JalleLia
 
             var response = client.Execute(request);
 
-            return Newtonsoft.Json.JsonConvert.DeserializeObject<CtpTrialBalanceInvReponse>(response.Content);
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<CtpTrialBalanceInvResponse>(response.Content);
         }
     }
 }

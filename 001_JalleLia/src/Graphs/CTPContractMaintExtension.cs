@@ -51,7 +51,7 @@ namespace JalleLia.Graphs
 				{
 					try
 					{
-						ext.InvokeSyncronization(arInvoice);
+						ext.InvokeSynchronization(arInvoice);
 					}
 					catch (Exception e)
 					{

@@ -218,7 +218,7 @@ namespace PX.Objects.AR
             var ctp = CTPAcumatica.Create(graph);
             GetInvoiceCodeResponseViewModel response = ctp.GetNewKey(invoice.CustomerID.ToString(), invoice.RefNbr);
 
-            if (response.StatusClassCode == StausClassCode.Success)
+            if (response.StatusClassCode == CtpStatusClassCode.Success)
             {
                 return response.ClickToPayLinkCode;
             }
@@ -489,9 +489,9 @@ namespace PX.Objects.AR
         }
 
         [PXButton, PXUIField(DisplayName = "Sync ClickToPay Invoice")]
-        protected void cTPSyncClickToPayInvoice() => InvokeSyncronization();
+        protected void cTPSyncClickToPayInvoice() => InvokeSynchronization();
 
-        private void InvokeSyncronization()
+        private void InvokeSynchronization()
         {
             ARInvoice invoice = Base.CurrentDocument.Current;
 
@@ -508,7 +508,7 @@ namespace PX.Objects.AR
                     throw new PXException("The " + nameof(cTPSyncClickToPayInvoice) +
                                           " function failed and returned null response.");
 
-                if (response.StatusClassCode != StausClassCode.Success)
+                if (response.StatusClassCode != CtpStatusClassCode.Success)
                 {
                     throw new PXException("The " + nameof(cTPSyncClickToPayInvoice) +
                                           " function failed and returned error: " +
@@ -564,10 +564,10 @@ namespace PX.Objects.AR
             return refNbr?.Trim() == numbering?.NewSymbol?.Trim();
         }
 
-        public void InvokeSyncronization(ARInvoice arInvoice)
+        public void InvokeSynchronization(ARInvoice arInvoice)
         {
             Base.CurrentDocument.Current = arInvoice;
-            InvokeSyncronization();
+            InvokeSynchronization();
         }
 
         public bool IsInvoiceTypeThatNeedsToBeSentToClickToPay(ARInvoice invoice)
@@ -619,7 +619,7 @@ namespace PX.Objects.AR
             if (response == null)
                 throw new PXException("The " + nameof(cTPSyncClickToPayInvoice) + " function failed and returned null response.");
 
-            if (response.StatusClassCode != StausClassCode.Success)
+            if (response.StatusClassCode != CtpStatusClassCode.Success)
             {
                 throw new PXException($"The {nameof(cTPSyncClickToPayInvoice)} function failed and returned error: {response.ErrorMessage}");
             }

@@ -516,7 +516,7 @@ namespace PX.Objects.AR
                 var response = CtpAcumatica.ReversePayment(id);
 
                 PXTrace.WriteVerbose("Reversing ClickToPay for id {0} \r\nreturned status{1} \r\nmessage:{2}", id, response.StatusCode, response.ErrorMessage);
-                if (response.StatusClassCode != StausClassCode.Success)
+                if (response.StatusClassCode != CtpStatusClassCode.Success)
                 {
                     throw new PXException("Reverse Payment for id {0} failed. Status:{1} message:{2}", id, response.StatusCode, response.ErrorMessage);
                 }
