@@ -31,21 +31,19 @@ namespace JalleLia
 
         protected virtual IEnumerable orders()
         {
-            if (Filter.Current.OrderAction == "A")
+            if (Filter.Current.OrderAction == CTPOrderAction.Authorizations)
             {
-                var res = SelectFrom<SOOrder>
+                return SelectFrom<SOOrder>
 
                     .Where<Where<CTPSOOrderExt.usrCTPAuthAmount, Greater<P.AsDecimal>>
                     .And<SOOrder.unpaidBalance.IsLess<CTPSOOrderExt.usrCTPAuthAmount>>>
 
                     .OrderBy<Desc<SOOrder.orderDate>>
                     .View.Select(this, 0);
-
-                return res;
             }
             else
             {
-                var res = SelectFrom<SOOrder>
+                return SelectFrom<SOOrder>
 
                     .Where<Where<CTPSOOrderExt.usrCTPAuthAmount, Greater<P.AsDecimal>>
                     .And<SOOrder.unpaidBalance.IsLess<CTPSOOrderExt.usrCTPAuthAmount>>>
@@ -53,8 +51,6 @@ namespace JalleLia
                     .OrderBy<Desc<SOOrder.orderDate>>
                     .View
                     .Select(this, 0);
-
-                return res;
             }
 
         }
@@ -97,10 +93,7 @@ namespace JalleLia
         {
             var soMaintGraph = CreateInstance<SOOrderEntry>();
             soMaintGraph.CurrentDocument.Current = order;
-            CTPSOOrderExt ext = orderExt;
-            {
-                ext.UsrCTPAuthAmount = 0.0m;
-            }
+            orderExt.UsrCTPAuthAmount = 0.0m;
             orderExt.UsrCTPAuthTransactionID = "-1";
             orderExt.UsrAuthCtpPaymentId = "-1";
             soMaintGraph.CurrentDocument.Update(order);
@@ -111,8 +104,8 @@ namespace JalleLia
         {
             var ctpPayment = CTPPaymentProcess.ConvertJsonPaymentToCtpPayment(payment);
             var paymentProcessGraph = CreateInstance<CTPPaymentProcess>();
-            var merchellPayment = paymentProcessGraph.BuildCtpPayment(ctpPayment);
-            paymentProcessGraph.ProcessPayment(merchellPayment, soMaintGraph, invoices);
+            var paymentRecord = paymentProcessGraph.BuildCtpPayment(ctpPayment);
+            paymentProcessGraph.ProcessPayment(paymentRecord, soMaintGraph, invoices);
             return true;
         }
 
@@ -169,8 +162,8 @@ ParameterType.RequestBody);
     request.AddParameter("application/json", requestBody, ParameterType.RequestBody);
     IRestResponse response = client.Execute(request);
 
-    var ctpPayment = JObject.Parse(response.Content);
-    var payments = (JArray)ctpPayment["payments"];
+    var queryResult = JObject.Parse(response.Content);
+    var payments = (JArray)queryResult["payments"];
 
     return (JObject)payments?[0];
 }

@@ -49,13 +49,13 @@ namespace JalleLia
 		{
 			switch (filter.SyncAction)
 			{
-				case "N": //Synced but Needs Review
+				case CTPSyncSalesOrderAction.Sync: //Synced but Needs Review
 					return SelectFrom<SOOrder>
 						.Where<CTPSOOrderExt.usrCTPSyncNeeded.IsEqual<P.AsBool>>
 						.OrderBy<Desc<SOOrder.orderDate>>
 						.View
 						.Select(this, true);
-				case "F"://Find SO Issues
+				case CTPSyncSalesOrderAction.FindSync://Find SO Issues
 					return SelectFrom<SOOrder>
 						.OrderBy<Desc<SOOrder.orderDate>>
 						.View
@@ -90,11 +90,11 @@ namespace JalleLia
 			};
 
 			//In the event that the sales order was created in Acums and deleted in CTP we can sync to find out
-			var ctpSalesOrder = CTPAcumatica
+			var queryResponse = CTPAcumatica
 				.Create(graph)
 				.Client
 				.QuerySalesOrder(request);
-			var ctpSo = ctpSalesOrder
+			var ctpSo = queryResponse
 				.SalesOrders?
 				.FirstOrDefault()?.Order;
 
@@ -111,7 +111,7 @@ namespace JalleLia
 		[PXUIField(DisplayName = "Find Sync Issues")]
 		protected virtual IEnumerable findSyncIssues(PXAdapter adapter)
 		{
-			bool? removeSalesOrder = Filter?.Current?.RemoveSO ?? null;
+			bool? removeSalesOrder = Filter?.Current?.RemoveSO;
 			var tbGraph = CreateInstance<CTPTrialBalanceDocumentMaint>();
 
 			PXLongOperation.StartOperation(this, () =>
@@ -159,14 +159,14 @@ namespace JalleLia
 						.Where<Customer.bAccountID.IsEqual<@P.AsInt>>
 						.View.Select(soOrderEntry, soOrder.CustomerID)
 						.FirstTableItems.FirstOrDefault().GetExtension<CTPCustomerExt>();
-					var ctpInvoiceExt = soOrder.GetExtension<CTPSOOrderExt>();
+					var soOrderExt = soOrder.GetExtension<CTPSOOrderExt>();
 
 					switch (filter.SyncAction)
 					{
-						case "F":
-							ExecuteDetermineSyncStatus(soOrder, ctpInvoiceExt, ctpSetup, soOrderEntry, soOrderEntryExt, customerExt, soOrderList);
+						case CTPSyncSalesOrderAction.FindSync:
+							ExecuteDetermineSyncStatus(soOrder, soOrderExt, ctpSetup, soOrderEntry, soOrderEntryExt, customerExt, soOrderList);
 							break;
-						case "N":
+						case CTPSyncSalesOrderAction.Sync:
 							ExecuteFixSyncIssues(eCache, soOrder, soOrderEntry, soOrderEntryExt, soOrderList, ctpSetup);
 							break;
 					}
@@ -210,17 +210,17 @@ namespace JalleLia
 
 		private static void ExecuteDetermineSyncStatus(SOOrder soOrder, CTPSOOrderExt soOrderExt, CTPSetup ctpSetup,
 			SOOrderEntry soOrderEntry,
-			CTPSalesOrderMaint soEntryExtension, CTPCustomerExt customerExt, List<SOOrder> arInvoiceList)
+			CTPSalesOrderMaint soEntryExtension, CTPCustomerExt customerExt, List<SOOrder> soOrderList)
 		{
 			soEntryExtension.AutoSyncOnSave = false;
 
 			JObject clickToPaySalesOrder = GetClickToPaySalesOrder(soOrderExt, soEntryExtension);
-			bool syncNeeded = AreSalesOrdersImbalanced();
+			bool syncNeeded = IsSalesOrderImbalanced();
 
 			if (soOrderExt.UsrCTPSyncNeeded == syncNeeded)
 			{
 				PXProcessing<ARInvoice>.SetInfo(
-					arInvoiceList.IndexOf(soOrder), "No Change in Sync status");
+					soOrderList.IndexOf(soOrder), "No Change in Sync status");
 				return;
 			}
 
@@ -231,9 +231,9 @@ namespace JalleLia
 
 			soOrderEntry.Persist();
 			PXProcessing<ARInvoice>.SetInfo(
-				arInvoiceList.IndexOf(soOrder), "Sync status changed");
+				soOrderList.IndexOf(soOrder), "Sync status changed");
 
-			bool AreSalesOrdersImbalanced()
+			bool IsSalesOrderImbalanced()
 			{
 				if (!soEntryExtension.IsTypeThatSyncsWithClickToPay(soOrder)) return false;
 
@@ -241,13 +241,13 @@ namespace JalleLia
 				{
 					switch (customerExt.UsrCTPCustOptInOut)
 					{
-						case "I":
+						case CtpCustomerOptInOut.OptIn:
 							return false;
-						case "O":
+						case CtpCustomerOptInOut.OptOut:
 							return true;
-						case "D" when "O" == ctpSetup.DefaultCustOptInOut:
+						case "D" when CtpCustomerOptInOut.OptOut == ctpSetup.DefaultCustOptInOut:
 							return true;
-						case "D" when "I" == ctpSetup.DefaultCustOptInOut:
+						case "D" when CtpCustomerOptInOut.OptIn == ctpSetup.DefaultCustOptInOut:
 							return false;
 						default:
 						{
@@ -261,15 +261,15 @@ namespace JalleLia
 					if (SoBehaviorOptOut()) return true;
 					switch (customerExt.UsrCTPSoBehavior)
 					{
-						case "N":
+						case CtpSoBehavior.None:
 							return true;
-						case "A":
-						case "S":
+						case CtpSoBehavior.Authorize:
+						case CtpSoBehavior.Sale:
 							return false;
-						case "D" when "N" == ctpSetup.DefaultSoBehavior:
+						case "D" when CtpSoBehavior.None == ctpSetup.DefaultSoBehavior:
 							return true;
-						case "D" when "A" == ctpSetup.DefaultSoBehavior
-									|| "S" == ctpSetup.DefaultSoBehavior:
+						case "D" when CtpSoBehavior.Authorize == ctpSetup.DefaultSoBehavior
+									|| CtpSoBehavior.Sale == ctpSetup.DefaultSoBehavior:
 							return false;
 						default:
 						{
@@ -281,11 +281,11 @@ namespace JalleLia
 				decimal GetOutstandingBalance()
 				{
 					if (clickToPaySalesOrder == null) return 0m; // not sent to ClickToPay yet (no guid)
-					var clickToPayAmount = clickToPaySalesOrder["errorMessage"]?.ToString();
-					bool notFound = clickToPayAmount != "Item not found";
+					var errorText = clickToPaySalesOrder["errorMessage"]?.ToString();
+					bool isInClickToPay = errorText != "Item not found";
 
 					var outstandingBalance = clickToPaySalesOrder["salesOrders"]?[0]?["order"]?["outstandingBalance"];
-					return notFound ? decimal.Parse(outstandingBalance?.ToString() ?? string.Empty) : 0m;
+					return isInClickToPay ? decimal.Parse(outstandingBalance?.ToString() ?? string.Empty) : 0m;
 				}
 
 				decimal ctpBalance = GetOutstandingBalance();

@@ -33,9 +33,7 @@ namespace JalleLia.Helpers
 
 			Response = client.Execute(request);
 
-			var rawContent = Response.Content;
-
-			return JObject.Parse(rawContent);
+			return JObject.Parse(Response.Content);
 		}
 
 		public CTPSetup CtpSetup { get; set; }

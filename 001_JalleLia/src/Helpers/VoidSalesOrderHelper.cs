@@ -18,11 +18,11 @@ namespace JalleLia.Helpers
 		private string SoGuid { get; }
 		public IRestResponse Response { get; set; }
 
-		public VoidSalesOrderHelper(string sOGuid, CTPSetup setup)
+		public VoidSalesOrderHelper(string soGuid, CTPSetup setup)
 		{
 			EndPointUri = setup.CtpUrl + EndpointSuffix;
 			Setup = setup;
-			SoGuid = sOGuid;
+			SoGuid = soGuid;
 		}
 
 		public bool Execute()
@@ -63,9 +63,7 @@ $@"{{
 
 				var rawBody = JObject.Parse(Response.Content);
 
-				var result = (int) rawBody["statusClassCode"] == (int) CtpResponseStatusClassCode.Successful;
-
-				return result;
+				return (int) rawBody["statusClassCode"] == (int) CtpResponseStatusClassCode.Successful;
 			}
 			catch (Exception)
 			{

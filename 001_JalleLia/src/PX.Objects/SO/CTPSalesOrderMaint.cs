@@ -7,7 +7,6 @@ using Zaldetia.ClickToPay.Api.Client.ViewModels;
 using Zaldetia.ClickToPay.Api.Client.ViewModels.SalesOrders;
 using JalleLia;
 using JalleLia.Helpers;
-using JalleLia;
 using JalleLia.Document.Wrappers;
 using Newtonsoft.Json.Linq;
 using PX.Common;
@@ -92,7 +91,7 @@ namespace PX.Objects.SO
             
             
 
-            // 8) Ensure CTP and SO account balance is up-to date 
+            // Ensure CTP and SO account balance is up-to date 
             // after successfully sending order
             decimal? clickToPayBalanceDifference = GetClickToPayBalanceDifference();
             if (clickToPayBalanceDifference < 0)
@@ -100,9 +99,9 @@ namespace PX.Objects.SO
                 ReverseClickToPayExternalPayment(clickToPayBalanceDifference);
             }
 
-            // 9) Save updated SO account balance
-            SOOrder currentSzOrder = Base.Document.Current;
-            if (currentSzOrder != null && currentSzOrder.Status.IsIn("N", "H"))
+            // Save updated SO account balance
+            SOOrder currentOrder = Base.Document.Current;
+            if (currentOrder != null && currentOrder.Status.IsIn(SOOrderStatus.Open, SOOrderStatus.Hold))
             {
                 Base.Actions.PressSave();
             }
@@ -201,9 +200,9 @@ namespace PX.Objects.SO
         
         public virtual void _(Events.RowDeleting<SOOrder> e)
         {
-            var order = Base.CurrentDocument.Current.GetExtension<CTPSOOrderExt>();
+            var orderExt = Base.CurrentDocument.Current.GetExtension<CTPSOOrderExt>();
 
-            if (HasDownloadedAuthorization(order))
+            if (HasDownloadedAuthorization(orderExt))
             {
                 e.Cancel = true;
                 NotifyUserOfBlockedDelete("Sales Orders With Active Authorizations Cannot Be Deleted. You must first "+
@@ -211,25 +210,25 @@ namespace PX.Objects.SO
             }
 
             
-            if (HasAClickToPaySoGuid(order) && HasUnDownloadedPayments(order))
+            if (HasAClickToPaySoGuid(orderExt) && HasUnDownloadedPayments(orderExt))
             {
                 e.Cancel = true;
                 NotifyUserOfBlockedDelete("Sales Orders With Undownloaded Authorizations Cannot Be Deleted. You must first download " +
                                           "then void the Authorization before you can delete a SO");
             }
-            else if (HasAClickToPaySoGuid(order) && !e.Cancel)
+            else if (HasAClickToPaySoGuid(orderExt) && !e.Cancel)
             {
-                MarkSOAsZeroBalance(order.UsrCTPSOGuid);
+                MarkSOAsZeroBalance(orderExt.UsrCTPSOGuid);
             }
         }
 
         public virtual void _(Events.FieldUpdated<SOOrder, SOOrder.cancelled> e)
         {
             var row = e.Row;
-            var order = Base.CurrentDocument.Current.GetExtension<CTPSOOrderExt>();
+            var orderExt = Base.CurrentDocument.Current.GetExtension<CTPSOOrderExt>();
             if (row.Cancelled == true)
             {
-                MarkSOAsZeroBalance(order.UsrCTPSOGuid);
+                MarkSOAsZeroBalance(orderExt.UsrCTPSOGuid);
             }   
         }
 
@@ -262,7 +261,7 @@ namespace PX.Objects.SO
         
         private void ReverseClickToPayExternalPayment(decimal? clickToPayBalanceDifference)
         {
-            // 10) Reverse amount changed when the order balance updated by SO_Update in Cytpto Pay
+            // Reverse amount changed when the order balance updated by SO_Update in Cytpto Pay
             // by sending a negated external payment item to rebalance the order Transaction amounts
             int multiplierToReverseWriteOff = -1;
             decimal? tranAmountToWriteOff = clickToPayBalanceDifference * multiplierToReverseWriteOff;
@@ -279,9 +278,9 @@ namespace PX.Objects.SO
                 SoGuid = soGuid
             };
 
-            PXGraph saleOrderEntryGraph = PXGraph.CreateInstance<ARPaymentEntry>();
-            CTPAcumatica ctpAccumatilca = CTPAcumatica.Create(saleOrderEntryGraph);
-            var queryResponse = ctpAccumatilca.Client.QuerySalesOrder(requestModel);
+            PXGraph paymentEntryGraph = PXGraph.CreateInstance<ARPaymentEntry>();
+            CTPAcumatica ctpAcumatica = CTPAcumatica.Create(paymentEntryGraph);
+            var queryResponse = ctpAcumatica.Client.QuerySalesOrder(requestModel);
             
             var transactions = queryResponse.SalesOrders.FirstOrDefault()?.Transactions;
 
@@ -329,11 +328,10 @@ namespace PX.Objects.SO
                 }
             };
 
-            PXGraph graph = Base;
-            CTPAcumatica ctpAccumatilca = CTPAcumatica.Create(graph);
-            var response = ctpAccumatilca.Client.UpdateSalesOrder(requestModel);
+            CTPAcumatica ctpAcumatica = CTPAcumatica.Create(Base);
+            var response = ctpAcumatica.Client.UpdateSalesOrder(requestModel);
                 
-            if (response.StatusCode != 10000)
+            if (response.StatusCode != StatusCodes.Success)
             {
                 throw new PXException("Error: " + response.ErrorMessage);
             }
@@ -356,9 +354,8 @@ namespace PX.Objects.SO
                 SoGuid = soGuid
             };
             
-            PXGraph graph = Base;
-            CTPAcumatica ctpAccumatilca = CTPAcumatica.Create(graph);
-            var queryResponse = ctpAccumatilca?.Client?.QuerySalesOrder(requestModel);
+            CTPAcumatica ctpAcumatica = CTPAcumatica.Create(Base);
+            var queryResponse = ctpAcumatica?.Client?.QuerySalesOrder(requestModel);
             SoStructure soRecord = queryResponse?.SalesOrders?.FirstOrDefault();
             if (soRecord == null) throw new Exception("Failed to retrieve Sales Order balance from ClickToPay");
             var unPaidBalanceInCtp = queryResponse.SalesOrders.FirstOrDefault().Order.OutstandingBalance;
@@ -526,8 +523,7 @@ namespace PX.Objects.SO
         {
             if (string.IsNullOrEmpty(usrCtpSoGuid))
             {
-                PXException exception = new PXException("GetCTPSoCode Expects a Guid where none was provided");
-                throw exception;
+                throw new PXException("GetCTPSoCode Expects a Guid where none was provided");
             }
             
             var json = @"{
@@ -541,8 +537,7 @@ namespace PX.Objects.SO
             JObject data = PostCtpRequest("/SO/GETCODE", json);
 
             //Jtoken object we're interested in
-            string soCode = (string)data["clickToPayLinkCode"];
-            return soCode;
+            return (string)data["clickToPayLinkCode"];
         }
 
         private void SetCustomerGuidIfNotAlreadySet(CTPSOOrderExt salesOrderExt)
@@ -740,7 +735,7 @@ namespace PX.Objects.SO
                     }
 
                     CreateResponseVm response = ctpAcumatica.Client.CreateSalesOrder(body);
-                    if (response.StatusCode != 10000)
+                    if (response.StatusCode != StatusCodes.Success)
                     {
                         throw new PXException("Error: " + response.ErrorMessage);
                     }
@@ -770,7 +765,7 @@ namespace PX.Objects.SO
             };
             var hashCode = GetHashCode(BuildSoJsonBody(salesOrder, ctpSoOrderExt, soBaseRequest.Customer.Guid, true));
             CreateResponseVm response = ctpAcumatica.Client.UpdateSalesOrder(body);
-            if (response.StatusCode != 10000)
+            if (response.StatusCode != StatusCodes.Success)
             {
                 throw new PXException("Error: " + response.ErrorMessage);
             }
@@ -784,22 +779,22 @@ namespace PX.Objects.SO
             var customerExt = Base.customer.Current.GetExtension<PX.Objects.AR.CTPCustomerExt>() ?? throw new ArgumentNullException("Null value found in IsConfiguredForCapture() for customerExt variable");
             switch (customerExt.UsrCTPSoBehavior)
             {
-                case "S":
+                case CtpSoBehavior.Sale:
                     return true;
-                case "A":
+                case CtpSoBehavior.Authorize:
                     return false;
-                case "N":
+                case CtpSoBehavior.None:
                     throw new Exception("system is configured to not engage CTP for this order");
             }
 
             // Fall back to the setup-level behavior
             switch (CTPSetupData.Current.DefaultSoBehavior)
             {
-                case "A":
+                case CtpSoBehavior.Authorize:
                     return false;
-                case "S":
+                case CtpSoBehavior.Sale:
                     return true;
-                case "N":
+                case CtpSoBehavior.None:
                     throw new Exception("system is configured to not engage CTP for this order");
             }
 
@@ -820,13 +815,12 @@ namespace PX.Objects.SO
             request.AddHeader(ContentType, ApplicationJson);
             request.AddParameter(ApplicationJson, body, ParameterType.RequestBody);
             IRestResponse response = client.Execute(request);
-            string content = response.Content;
             if (response.StatusCode == System.Net.HttpStatusCode.NotFound)
             {
                 throw new PXException("Requested resource not found");
             }
 
-            return JObject.Parse(content);
+            return JObject.Parse(response.Content);
         }
 
         public void MarkSOAsZeroBalance(string soGuid)
@@ -840,17 +834,17 @@ namespace PX.Objects.SO
                 SoGuid = soGuid
             };
 
-            CTPAcumatica ctpAccumatilca = CTPAcumatica.Create(Base);
-            var queryResponse = ctpAccumatilca.Client.QuerySalesOrder(requestModel);
+            CTPAcumatica ctpAcumatica = CTPAcumatica.Create(Base);
+            var queryResponse = ctpAcumatica.Client.QuerySalesOrder(requestModel);
             var order = queryResponse.SalesOrders?.FirstOrDefault()?.Order;
 
             //No need to do anything if there's no data
             if (order == null) return;
             
-            var lineItemsCount = queryResponse.SalesOrders?.FirstOrDefault()?.LineItems;
+            var ctpLineItems = queryResponse.SalesOrders?.FirstOrDefault()?.LineItems;
             var lineItems = new List<LineItemVm>();
 
-            for (int i = 0; i < lineItemsCount?.Count; i++)
+            for (int i = 0; i < ctpLineItems?.Count; i++)
             {
                 lineItems.Add(
                     new LineItemVm()
@@ -873,8 +867,8 @@ namespace PX.Objects.SO
                 }
             };
 
-            var response = ctpAccumatilca.Client.UpdateSalesOrder(updateModel);
-            if (response.StatusCode != 10000)
+            var response = ctpAcumatica.Client.UpdateSalesOrder(updateModel);
+            if (response.StatusCode != StatusCodes.Success)
             {
                 throw new PXException("Error: " + response.ErrorMessage);
             }
@@ -912,7 +906,7 @@ namespace PX.Objects.SO
                 if (salesOrderExt.UsrCTPSyncNeeded == isSyncIssue)
                 {
                 }
-                else if (order.Status.IsNotIn("N", "H"))
+                else if (order.Status.IsNotIn(SOOrderStatus.Open, SOOrderStatus.Hold))
                 {
                     if (salesOrderExt?.UsrCTPSyncNeeded == false)
                     {
@@ -1001,11 +995,11 @@ namespace PX.Objects.SO
             if (!IsConfiguredToSyncToClickToPay()) return;
             var adjustmentResultList = Base.Adjustments.Select();
 
-            // 9) Reverse amount changed when the order balance updated by SO_Update in Cytpto Pay
+            // Reverse amount changed when the order balance updated by SO_Update in Cytpto Pay
             // by sending a negated external payment item to rebalance the order Transaction amounts
-            foreach (var order in adjustmentResultList)
+            foreach (var row in adjustmentResultList)
             {
-                SOAdjust adjustment = (SOAdjust)order;
+                SOAdjust adjustment = (SOAdjust)row;
                 var adjustExt = adjustment.GetExtension<PX.Objects.AR.CTPSoAdjustExt>();
                 if (adjustment.Voided == true && 
                     (adjustExt.UsrCTPSyncedWithClickToPay == true || adjustExt.UsrCTPSyncedWithClickToPay == null))
@@ -1022,9 +1016,9 @@ namespace PX.Objects.SO
                         SoGuid = soGuid
                     };
 
-                    PXGraph saleOrderEntryGraph = PXGraph.CreateInstance<ARPaymentEntry>();
-                    CTPAcumatica ctpAccumatilca = CTPAcumatica.Create(saleOrderEntryGraph);
-                    var queryResponse = ctpAccumatilca.Client.QuerySalesOrder(requestModel);
+                    PXGraph paymentEntryGraph = PXGraph.CreateInstance<ARPaymentEntry>();
+                    CTPAcumatica ctpAcumatica = CTPAcumatica.Create(paymentEntryGraph);
+                    var queryResponse = ctpAcumatica.Client.QuerySalesOrder(requestModel);
                     
                     var transactions = queryResponse.SalesOrders.FirstOrDefault()?.Transactions;
 
@@ -1074,15 +1068,12 @@ namespace PX.Objects.SO
         private bool OrderHasPayments()
         {
             PXSelect<SOAdjust,Where<SOAdjust.voided, Equal<False>>> adjusts = new(Base);
-            var adjustmentResultList = Base.Adjustments.Select();
-            return adjustmentResultList.Count > 0;
+            return Base.Adjustments.Select().Count > 0;
         }
         
         private void ValidateResponse(JObject content)
         {
-            var exists = content.ContainsKey("statusCode");
-            var doesnot = content.ContainsKey("errorMessage");
-            if ((decimal)content["statusCode"] != 10000)
+            if ((decimal)content["statusCode"] != StatusCodes.Success)
             {
                 throw new PXException(content["errorMessage"].ToString());
             }
@@ -1294,13 +1285,12 @@ namespace PX.Objects.SO
             return joBody;
         }
         
-        private SOContact GetSoContact(int? salesOrderBillContactId)
+        private SOContact GetSoContact(int? contactId)
         {
             var soContacts =
                 SelectFrom<SOContact>.Where<SOContact.contactID.IsEqual<@P.AsInt>>.View.
-                    Select(Base,salesOrderBillContactId);
-            SOContact soContact = soContacts.First();
-            return soContact;
+                    Select(Base,contactId);
+            return soContacts.First();
         }
         
         private SOAddress GetSoAddress(int? addressId)
@@ -1308,8 +1298,7 @@ namespace PX.Objects.SO
             var soAddresses =
                 SelectFrom<SOAddress>.Where<SOAddress.addressID.IsEqual<@P.AsInt>>.View.
                     Select(Base, addressId);
-            SOAddress soAddress = soAddresses.First();
-            return soAddress;
+            return soAddresses.First();
         }
         
         private static int GetHashCode(string body)
