@@ -241,13 +241,13 @@ namespace JalleLia
 				{
 					switch (customerExt.UsrCTPCustOptInOut)
 					{
-						case CtpCustomerOptInOut.OptIn:
+						case CTPOptInOut.OptIn:
 							return false;
-						case CtpCustomerOptInOut.OptOut:
+						case CTPOptInOut.OptOut:
 							return true;
-						case "D" when CtpCustomerOptInOut.OptOut == ctpSetup.DefaultCustOptInOut:
+						case CTPOptInOut.Default when CTPOptInOut.OptOut == ctpSetup.DefaultCustOptInOut:
 							return true;
-						case "D" when CtpCustomerOptInOut.OptIn == ctpSetup.DefaultCustOptInOut:
+						case CTPOptInOut.Default when CTPOptInOut.OptIn == ctpSetup.DefaultCustOptInOut:
 							return false;
 						default:
 						{
@@ -261,15 +261,15 @@ namespace JalleLia
 					if (SoBehaviorOptOut()) return true;
 					switch (customerExt.UsrCTPSoBehavior)
 					{
-						case CtpSoBehavior.None:
+						case CTPSoBehavior.None:
 							return true;
-						case CtpSoBehavior.Authorize:
-						case CtpSoBehavior.Sale:
+						case CTPSoBehavior.Authorize:
+						case CTPSoBehavior.Sale:
 							return false;
-						case "D" when CtpSoBehavior.None == ctpSetup.DefaultSoBehavior:
+						case CTPSoBehavior.Default when CTPSoBehavior.None == ctpSetup.DefaultSoBehavior:
 							return true;
-						case "D" when CtpSoBehavior.Authorize == ctpSetup.DefaultSoBehavior
-									|| CtpSoBehavior.Sale == ctpSetup.DefaultSoBehavior:
+						case CTPSoBehavior.Default when CTPSoBehavior.Authorize == ctpSetup.DefaultSoBehavior
+									|| CTPSoBehavior.Sale == ctpSetup.DefaultSoBehavior:
 							return false;
 						default:
 						{

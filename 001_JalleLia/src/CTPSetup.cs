@@ -125,9 +125,9 @@ namespace JalleLia
         #endregion
         #region DefaultCustOptInOut
         [PXDBString(1, IsUnicode = true)]
-        [PXDefault(CtpCustomerOptInOut.OptOut)]
+        [PXDefault(CTPOptInOut.OptOut)]
         [PXUIField(DisplayName = "Default Customer Opt In/Out")]
-        [PXStringList(new[] { CtpCustomerOptInOut.OptOut, CtpCustomerOptInOut.OptIn }, new[] { "Customer Opt Out", "Customer Opt In" })]
+        [PXStringList(new[] { CTPOptInOut.OptOut, CTPOptInOut.OptIn }, new[] { "Customer Opt Out", "Customer Opt In" })]
         public virtual string DefaultCustOptInOut
         {
             get
@@ -143,9 +143,9 @@ namespace JalleLia
         #endregion
         #region defaultSoBehavior
         [PXDBString(1, IsUnicode = true)]
-        [PXDefault(CtpSoBehavior.None)]
+        [PXDefault(CTPSoBehavior.None)]
         [PXUIField(DisplayName = "Sales Order Behavior")]
-        [PXStringList(new[] { CtpSoBehavior.None, CtpSoBehavior.Authorize, CtpSoBehavior.Sale }, new[] { "None", "Authorize", "Sale" })]
+        [PXStringList(new[] { CTPSoBehavior.None, CTPSoBehavior.Authorize, CTPSoBehavior.Sale }, new[] { "None", "Authorize", "Sale" })]
         public virtual string DefaultSoBehavior
         {
             get

@@ -779,22 +779,22 @@ namespace PX.Objects.SO
             var customerExt = Base.customer.Current.GetExtension<PX.Objects.AR.CTPCustomerExt>() ?? throw new ArgumentNullException("Null value found in IsConfiguredForCapture() for customerExt variable");
             switch (customerExt.UsrCTPSoBehavior)
             {
-                case CtpSoBehavior.Sale:
+                case CTPSoBehavior.Sale:
                     return true;
-                case CtpSoBehavior.Authorize:
+                case CTPSoBehavior.Authorize:
                     return false;
-                case CtpSoBehavior.None:
+                case CTPSoBehavior.None:
                     throw new Exception("system is configured to not engage CTP for this order");
             }
 
             // Fall back to the setup-level behavior
             switch (CTPSetupData.Current.DefaultSoBehavior)
             {
-                case CtpSoBehavior.Authorize:
+                case CTPSoBehavior.Authorize:
                     return false;
-                case CtpSoBehavior.Sale:
+                case CTPSoBehavior.Sale:
                     return true;
-                case CtpSoBehavior.None:
+                case CTPSoBehavior.None:
                     throw new Exception("system is configured to not engage CTP for this order");
             }
 
