@@ -333,10 +333,16 @@ namespace PX.Objects.AR
                 catch (Exception e)
                 {
                     PXTrace.WriteError(e);
-                    PXDatabase.Update<ARInvoice>(new PXDataFieldAssign<CTPARInvoiceExt.usrCTPSyncNeeded>(true),
-                        new PXDataFieldRestrict<ARInvoice.docType>(invoice.DocType), new PXDataFieldRestrict<ARInvoice.refNbr>(invoice.RefNbr));
+                    StoreSyncNeeded(invoice);
                 }
             }
+        }
+
+        /// <summary>Flags the invoice for sync straight in the database, for when its graph cannot save.</summary>
+        private static void StoreSyncNeeded(ARInvoice invoice)
+        {
+            PXDatabase.Update<ARInvoice>(new PXDataFieldAssign<CTPARInvoiceExt.usrCTPSyncNeeded>(true),
+                new PXDataFieldRestrict<ARInvoice.docType>(invoice.DocType), new PXDataFieldRestrict<ARInvoice.refNbr>(invoice.RefNbr));
         }
 
         private void GenerateCtpKey(ARInvoice invoice, CTPARInvoiceExt invoiceExt)
@@ -797,8 +803,7 @@ namespace PX.Objects.AR
 
                 var invoiceExt = invoice.GetExtension<CTPARInvoiceExt>();
                 invoiceExt.UsrCTPSyncNeeded = true;
-                PXDatabase.Update<ARInvoice>(new PXDataFieldAssign<CTPARInvoiceExt.usrCTPSyncNeeded>(true),
-                    new PXDataFieldRestrict<ARInvoice.docType>(invoice.DocType), new PXDataFieldRestrict<ARInvoice.refNbr>(invoice.RefNbr));
+                StoreSyncNeeded(invoice);
             }
         }
 
